@@ -1,0 +1,9 @@
+/// <summary>
+/// Where the registration popup was opened from.
+/// </summary>
+public enum RegistrationType
+{
+    Billing,
+    Support,
+    Settings
+}

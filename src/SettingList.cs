@@ -1,0 +1,9 @@
+/// <summary>
+/// Session setting a ControlEnabler depends on.
+/// </summary>
+public enum SettingList
+{
+    UseCashierStatus,
+    UseCurrency,
+    UseCurrencyAndLanguage
+}
