@@ -45,14 +45,6 @@ namespace Core.Server
         private SlotVariables slotVariables;
         private readonly Dictionary<PaymentType, string> confirmedNumbers = new Dictionary<PaymentType, string>();
 
-        /// <summary>
-        /// Host side: replaces the shared instance with a fresh one (a new app start).
-        /// </summary>
-        public static void Reset()
-        {
-            Instance = new SessionData();
-        }
-
         public SessionData()
         {
             UserData = new UserData();

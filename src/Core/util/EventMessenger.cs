@@ -11,14 +11,6 @@ public class EventMessenger
 
     private readonly Dictionary<string, List<Delegate>> events = new Dictionary<string, List<Delegate>>();
 
-    /// <summary>
-    /// Host side: drops every listener.
-    /// </summary>
-    public static void Reset()
-    {
-        Instance = new EventMessenger();
-    }
-
     public void AddListener(string eventName, Action listener)
     {
         Add(eventName, listener);

@@ -22,14 +22,6 @@ public class NotificationCenter
     }
 
     /// <summary>
-    /// Host side: a fresh center.
-    /// </summary>
-    public static void Reset()
-    {
-        Instance = new NotificationCenter();
-    }
-
-    /// <summary>
     /// Registers for notifications and, when the player allows them, schedules the welcome one.
     /// </summary>
     public void RegisterNotificationSettings()

@@ -13,14 +13,6 @@ public class SoundManager
     /// </summary>
     public string LastPlayed { get; private set; }
 
-    /// <summary>
-    /// Host side: a fresh manager.
-    /// </summary>
-    public static void Reset()
-    {
-        Instance = new SoundManager();
-    }
-
     public void Play(string key)
     {
         if (!SessionData.Instance.IsPlaySound)

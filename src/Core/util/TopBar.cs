@@ -18,14 +18,6 @@ public class TopBar
     public bool Animated { get; private set; }
 
     /// <summary>
-    /// Host side: a fresh bar.
-    /// </summary>
-    public static void Reset()
-    {
-        Instance = new TopBar();
-    }
-
-    /// <summary>
     /// Shows the given balance, which may differ from the session's (a bonus not yet added).
     /// </summary>
     public void UpdateBalance(double balance, bool animate)

@@ -1,0 +1,112 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Core.Server;
+using Core.Server.Request;
+using Core.Server.Response.User;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnitySlot;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Plays the host for a test: a fresh empty scene, emptied PlayerPrefs, a new app session (the
+/// project's singletons made anew) and, for online tests, the stand-in server on a free port.
+/// </summary>
+public abstract class TestBase : IDisposable
+{
+    protected GameServer.Server Server;
+    protected SessionData Session;
+
+    protected TestBase ()
+    {
+        Environment.SetEnvironmentVariable ("GAME_SERVER_URL", null);
+        Engine.Reset ();
+        foreach (var type in new[] { typeof (SessionData), typeof (EventMessenger), typeof (TopBar), typeof (NotificationCenter), typeof (SoundManager), typeof (NativeDialogs) })
+        {
+            var instance = type.GetProperty ("Instance");
+            if (instance.CanWrite)
+                instance.SetValue (null, Activator.CreateInstance (type, true));
+        }
+        typeof (NativeDialogs).GetProperty ("Current").SetValue (NativeDialogs.Instance, null);
+        NativePicker.Instance.HidePicker ();
+        typeof (BonusDataHelper).GetField ("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue (null, null);
+        GameState.CurrentGame = null;
+        GameState.BonusGame = null;
+        Localization.language = "English";
+        Constants.Reload ();
+        Session = SessionData.Instance;
+    }
+
+    public void Dispose ()
+    {
+        if (Server != null)
+            Server.Stop ();
+        Environment.SetEnvironmentVariable ("GAME_SERVER_URL", null);
+    }
+
+    /// <summary>
+    /// Starts the stand-in game server on a free port of 127.0.0.1 and points the HTTP setting at it.
+    /// </summary>
+    protected GameServer.Server StartServer ()
+    {
+        var probe = new TcpListener (IPAddress.Loopback, 0);
+        probe.Start ();
+        var port = ((IPEndPoint) probe.LocalEndpoint).Port;
+        probe.Stop ();
+        Server = new GameServer.Server (port);
+        Server.Start ();
+        Environment.SetEnvironmentVariable ("GAME_SERVER_URL", "http://127.0.0.1:" + port);
+        return Server;
+    }
+
+    /// <summary>
+    /// Registers this device's user on the stand-in server through the client's own request, as the
+    /// loader does, so later calls carry its session cookie.
+    /// </summary>
+    protected AuthData Register (string password = "secret")
+    {
+        AuthData auth = null;
+        ServerHelper.SendRequest<AuthData> (new RegisterRequest { Udid = Session.DeviceIdentifier, Email = Session.DeviceIdentifier, Password = password },
+            data => auth = data, error => Assert.Fail ("register failed: " + error));
+        Until (() => auth != null);
+        Session.IsLoggedIn = true;
+        return auth;
+    }
+
+    /// <summary>
+    /// Loads a scene built by the given builder, as Unity loads a scene asset.
+    /// </summary>
+    protected static void Scene (string name, Action build)
+    {
+        Engine.RegisterScene (name, build);
+        SceneManager.LoadScene (name);
+    }
+
+    protected static T Add<T> (string name, GameObject parent = null) where T : Component
+    {
+        return Child (name, parent).AddComponent<T> ();
+    }
+
+    protected static GameObject Child (string name, GameObject parent = null)
+    {
+        var go = new GameObject (name);
+        if (parent != null)
+            go.transform.SetParent (parent.transform);
+        return go;
+    }
+
+    protected static void Until (Func<bool> condition, int frames = 20000)
+    {
+        Assert.True (Engine.RunUntil (condition, frames), "condition not reached; log tail:\n" + string.Join ("\n", Engine.Log.GetRange (Math.Max (0, Engine.Log.Count - 15), Math.Min (15, Engine.Log.Count))));
+    }
+
+    protected static void Press (string button, string text = null)
+    {
+        Assert.NotNull (NativeDialogs.Instance.Current);
+        NativeDialogs.Instance.Press (button, text);
+    }
+}
