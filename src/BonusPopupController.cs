@@ -17,6 +17,11 @@ public class BonusPopupController : BaseController
     private string sysName;
     private BonusDataHelper bonusDataHelper = BonusDataHelper.Instance;
 
+    void Start()
+    {
+        Init();
+    }
+
     public override void Init()
     {
         // The requested name is used only once. Clearing it keeps a later opening from reusing it.

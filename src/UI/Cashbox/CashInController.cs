@@ -59,6 +59,7 @@ namespace UI.Cashbox
         void Start()
         {
             EventMessenger.Instance.AddListener<int>("cashIn_bonusPopupClosed", OnBonusPopupClosed);
+            Init();
         }
 
         public void Init()
