@@ -126,7 +126,7 @@ namespace GameServer
                 ""localization_info"":{""header"":[""Bonus""],""main_text"":[""Deposit {0}""],""additional_text"":[""More""],""bonus_values"":{""value1"":100},
                 ""sum_rub"":{""sum1"":1000,""sum2"":500},""sum_usd"":{""sum1"":20,""sum2"":10}}}");
             BonusPopups["vip"] = JObject.Parse(@"{""interval"":86400,""title"":""VIP"",""messages"":[""Become a VIP""],""sum"":500,""payType"":""qiwi"",
-                ""imageUrls"":[""/images/bonus/vip_{0}.png""],""localization_info"":{""header"":[""VIP""],""main_text"":[""Level up""],
+                ""imageUrls"":[""/images/bonus/vip_{0}.png""],""localization_info"":{""header"":[""VIP""],""main_text"":[""Level up""],""additional_text"":[""Every level""],
                 ""bonus_values"":{""value1_platinum"":5,""value2_platinum"":3},""sum_rub"":{""sum1_platinum"":5000,""sum2_platinum"":1000},
                 ""sum_usd"":{""sum1_platinum"":100,""sum2_platinum"":20}}}");
         }
