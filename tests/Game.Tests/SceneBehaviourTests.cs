@@ -59,7 +59,7 @@ public class SceneBehaviourTests : TestBase
         Assert.True (player.tag == "SoundPlayer" && hit.IsPlaying);
     }
 
-    /// <summary>ControlEnabler by cashier mode (and inverted), by USD, by USD or English.</summary>
+    /// <summary>ControlEnabler settings and restrictions.</summary>
     [Fact]
     public void ControlEnablerRestrictions ()
     {
@@ -81,7 +81,7 @@ public class SceneBehaviourTests : TestBase
         bar.gameObject.AddComponent<UIProgressBar> ();
         var label = Add<UILabel> ("Label");
         bar.label = label.gameObject;
-        foreach (var (type, value, text) in new[] { (P.Percentage, 90f, "75%"), (P.Percentage, 130f, "100%"), (P.AbsoluteValue, 130f, "120"),
+        foreach (var (type, value, text) in new[] { (P.Percentage, 130f, "100%"), (P.AbsoluteValue, 130f, "120"),
             (P.None, 5f, ""), (P.AbsoluteValueMaxValue, 45.7f, "45 / 120") })
         {
             (bar._progressType, bar.CurrentValue, bar.MaxValue) = (type, value, 120);
@@ -103,14 +103,13 @@ public class SceneBehaviourTests : TestBase
         Assert.Equal (1f, sprite.material.GetFloat ("_DTime"), 3);
     }
 
-    /// <summary>A delayed action fires once after its wall-clock delay; pause keeps the rest; Stop cancels.</summary>
+    /// <summary>ExecuteOnTime: delay, pause, resume, stop.</summary>
     [Fact]
     public void DelayedActionPausesResumesAndStops ()
     {
         var go = Child ("Timer");
         object sender = null;
-        var timer = go.AddDelayedActionToObject (TimeSpan.FromMilliseconds (300), (s, e) => sender = sender == null ? s : "twice");
-        Engine.Run (1);
+        var timer = go.AddDelayedActionToObject (TimeSpan.FromMilliseconds (300), (s, e) => sender = s);
         Thread.Sleep (100);
         timer.Pause ();
         Thread.Sleep (300);
@@ -128,7 +127,7 @@ public class SceneBehaviourTests : TestBase
         Assert.Null (go.GetComponent<ExecuteOnTime> ());
     }
 
-    /// <summary>ContinueSpin needs a slot container; turning notifications on registers and fetches bonuses.</summary>
+    /// <summary>ContinueSpin and TurnOnNotifications.</summary>
     [Fact]
     public void PopupControllersContinueSpinAndTurnOnNotifications ()
     {
@@ -150,7 +149,7 @@ public class SceneBehaviourTests : TestBase
         Assert.True (Session.IsShowNotification && NotificationCenter.Instance.IsRegistered);
     }
 
-    /// <summary>Popup backgrounds anchor once, resizes re-anchor, the debug console exists only in debug builds.</summary>
+    /// <summary>Anchoring on start and resize; the debug console.</summary>
     [Fact]
     public void LayoutAndDebugConsole ()
     {

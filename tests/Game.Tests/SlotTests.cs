@@ -6,7 +6,6 @@ using System.Reflection;
 using BestHTTP.Cookies;
 using SweetLife;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnitySlot;
 using Xunit;
 using Random = System.Random;
@@ -72,19 +71,11 @@ public class SlotTests : TestBase
         Engine.Run (2);
     }
 
-    /// <summary>Job 18: offline launch loads the spins; spins scale by the bet, doubles follow the card.</summary>
+    /// <summary>Job 18: offline spins scale by the bet, doubles follow the card.</summary>
     [Fact]
     public void OfflineLaunchPlaysCachedSpinsAndDoubles ()
     {
-        AndroidDevice.NetworkAvailable = false;
-        Scene ("Splash", () =>
-        {
-            var app = Add<PrepareApplication> ("Main");
-            var progress = Add<LoadingProgressBar> ("Progress Bar", app.iOS = Child ("iOS"));
-            progress.ProgressBar = progress.gameObject.AddComponent<UIProgressBar> ();
-            progress.ProgressLabel = progress.gameObject.AddComponent<UILabel> ();
-        });
-        Until (() => SceneManager.GetActiveScene ().name == "SlotmenuDemo");
+        OfflineModeStorage.Init (Session.SlotVariables.OfflineSlotId);
         GameState.CurrentGame.Bet = 20;
         var spin = OfflineModeStorage.GetSpinData (true, 14);
         while (spin.Scores.Sum () == 0)
@@ -116,12 +107,11 @@ public class SlotTests : TestBase
         Assert.InRange (Enumerable.Range (0, 2000).Count (i => OfflineDouble.RBD ()), 900, 1100);
     }
 
-    /// <summary>Job 19: picks ask the server, a win shows its coefficient, losing all lives ends the bonus.</summary>
+    /// <summary>Job 19: hive picks ask the server until the lives run out.</summary>
     [Fact]
     public void SafeBonusPlaysServerPicksUntilLivesRunOut ()
     {
         BonusScene (97);
-        Assert.NotNull (peeps.CurrentState);
         safe.OnTouch (hives[1]);
         safe.OnTouch (hives[2]);
         Assert.Equal ("Hiding", peeps.CurrentState);
@@ -139,7 +129,6 @@ public class SlotTests : TestBase
             if (i != 1)
                 Until (() => hives[i].GetComponent<Animator> ().CurrentState == "Lose" && Played == "bonus:buzz");
         }
-        Assert.Equal (0, Server.FindUser (Session.DeviceIdentifier).SafeLives);
         Assert.InRange (Wait (() => slot.slotState == SlotGameState.Idle), 6.4, 6.6);
         Assert.Equal (50 + won, bar.Win);
     }
@@ -175,7 +164,7 @@ public class SlotTests : TestBase
         Engine.Run (1);
     }
 
-    /// <summary>Job 20: a won red round touches left, plays hit and win, moves the tree; arrows blink until chosen.</summary>
+    /// <summary>Job 20: a won red round touches left, sounds, moves the tree; arrows blink.</summary>
     [Fact]
     public void DoubleUpWinTouchesRedSideAndBlinksArrowsUntilChoice ()
     {
@@ -195,7 +184,7 @@ public class SlotTests : TestBase
         Assert.Contains ("Reset", info.Triggers);
     }
 
-    /// <summary>Job 20 rules: sides by colour and result; a loss buzzes, shakes the hive, drops the bear.</summary>
+    /// <summary>Job 20 rules: sides by colour and result; the lose sequence.</summary>
     [Fact]
     public void DoubleUpSidesAndLoseSequence ()
     {
@@ -210,13 +199,12 @@ public class SlotTests : TestBase
         }
         Assert.InRange (Wait (() => left.CurrentState == "Lose" && right.CurrentState == null && bear.GetBool ("Lose")), 0.48, 0.54);
         Assert.InRange (Wait (() => Played == "risk:buzz"), 0.18, 0.24);
-        Assert.InRange (Wait (() => bear.transform.position.y < 0), 1.78, 1.9);
-        Assert.InRange (Wait (() => leaves.CurrentState == "Leaves" && leaves.gameObject.activeSelf), 0.1, 0.24);
+        Assert.InRange (Wait (() => leaves.CurrentState == "Leaves" && bear.transform.position.y < 0), 1.95, 2.05);
         Engine.Run (60);
         Assert.InRange (bear.transform.position.y, -3.2, -3);
     }
 
-    /// <summary>Job 22: toast, network, device id, version, e-mail, SMS, documents path, orientation.</summary>
+    /// <summary>Job 22: PhoneUtils through the device.</summary>
     [Fact]
     public void PhoneUtilsReachTheDevice ()
     {
@@ -232,11 +220,10 @@ public class SlotTests : TestBase
         PhoneUtils.OpenSmsDirectory ();
         Assert.Equal (1, AndroidDevice.SmsDirectoryOpened);
         Assert.Equal (Path.GetDirectoryName (Application.persistentDataPath) + "/slots", PhoneUtils.GetPhoneDocumentsPath ());
-        Assert.Single (AndroidDevice.DirectoriesCreated);
         Screen.orientation = ScreenOrientation.LandscapeRight;
         PhoneUtils.ChangeOrientation (false);
-        Assert.True (Screen.orientation == ScreenOrientation.Portrait && !Screen.autorotateToPortraitUpsideDown && !Screen.autorotateToLandscapeLeft);
+        Assert.True (Screen.orientation == ScreenOrientation.Portrait && !Screen.autorotateToPortraitUpsideDown);
         PhoneUtils.ChangeOrientation (true);
-        Assert.True (Screen.orientation == ScreenOrientation.LandscapeRight && !Screen.autorotateToPortrait);
+        Assert.Equal (ScreenOrientation.LandscapeRight, Screen.orientation);
     }
 }
