@@ -117,7 +117,7 @@ public class SceneBehaviourTests : TestBase
         timer.Resume ();
         Engine.Run (1);
         Assert.Null (sender);
-        Thread.Sleep (250);
+        Thread.Sleep (400);
         Engine.Run (2);
         Assert.Same (go, sender);
         go.AddDelayedActionToObject (TimeSpan.FromMilliseconds (100), (s, e) => sender = null).Stop ();

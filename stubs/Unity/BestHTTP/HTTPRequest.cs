@@ -73,11 +73,12 @@ namespace BestHTTP
             Debug.Log("[HTTP] " + (MethodType == HTTPMethods.Post ? "POST " : "GET ") + Uri.AbsolutePath);
             string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
             Engine.BeginPending();
-            Task.Run(() => Run(server));
+            var generation = Engine.Generation;
+            Task.Run(() => Run(server, generation));
             return this;
         }
 
-        private async Task Run(string server)
+        private async Task Run(string server, int generation)
         {
             HTTPResponse response = null;
             Exception error = null;
@@ -91,6 +92,9 @@ namespace BestHTTP
             }
             Engine.Post(() =>
             {
+                // A reply to a request of an earlier run of the host (before Engine.Reset) is dropped.
+                if (generation != Engine.Generation)
+                    return;
                 Engine.EndPending();
                 Exception = error;
                 if (error != null)

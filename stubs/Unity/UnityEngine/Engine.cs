@@ -67,8 +67,12 @@ namespace UnityEngine
             get { return detached > 0 ? null : activeScene; }
         }
 
+        /// <summary>Counts Reset calls, so replies to requests sent before a Reset can be told apart.</summary>
+        public static int Generation { get; private set; }
+
         public static void Reset()
         {
+            Generation++;
             inFrame = false;
             foreach (var root in AllRoots())
                 DestroyNow(root);
