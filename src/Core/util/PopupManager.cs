@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public class PopupManager : MonoBehaviour
 {
-    public const string SystemPopupName = "SystemPopup";
+    private const string SystemPopupName = "SystemPopup";
 
     private static PopupManager instance;
 

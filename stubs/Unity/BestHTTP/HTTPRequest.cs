@@ -60,9 +60,6 @@ namespace BestHTTP
 
         public byte[] RawData { get; set; }
 
-        /// <summary>Why the request failed (set before the callback gets a null response).</summary>
-        public Exception Exception { get; private set; }
-
         public void SetHeader(string name, string value)
         {
             headers[name] = value;
@@ -96,7 +93,6 @@ namespace BestHTTP
                 if (generation != Engine.Generation)
                     return;
                 Engine.EndPending();
-                Exception = error;
                 if (error != null)
                 {
                     Debug.LogWarning("[HTTP] " + Uri.AbsolutePath + " failed: " + error.Message);
@@ -174,11 +170,6 @@ namespace BestHTTP
         }
 
         public int StatusCode { get; private set; }
-
-        public bool IsSuccess
-        {
-            get { return StatusCode >= 200 && StatusCode < 300; }
-        }
 
         public byte[] Data { get; private set; }
 

@@ -43,15 +43,11 @@ namespace UnityEngine
             this.height = height;
         }
 
-        /// <summary>The encoded image bytes given to LoadImage.</summary>
-        public byte[] ImageData { get; private set; }
-
         /// <summary>True for non-empty data, which is kept; a PNG header sets width and height.</summary>
         public bool LoadImage(byte[] data)
         {
             if (data == null || data.Length == 0)
                 return false;
-            ImageData = (byte[])data.Clone();
             if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
             {
                 width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
@@ -122,8 +118,6 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
     }
 
     /// <summary>Records what it is told: the last state played, the triggers set (in order) and the parameters.</summary>

@@ -51,11 +51,6 @@ namespace UnityEngine
         /// <summary>Value of Debug.isDebugBuild (default true).</summary>
         public static bool DebugBuild { get; set; } = true;
 
-        public static int FrameCount
-        {
-            get { return frameCount; }
-        }
-
         internal static string ActiveSceneName
         {
             get { return activeScene.Name; }

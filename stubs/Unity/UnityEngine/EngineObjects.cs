@@ -315,11 +315,9 @@ namespace UnityEngine
         {
             var go = new GameObject(source.name);
             go.tag = source.tag;
-            go.layer = source.layer;
             go.active = source.active;
             var t = go.transform;
             t.localPosition = source.transform.localPosition;
-            t.localRotation = source.transform.localRotation;
             t.localScale = source.transform.localScale;
             map[source] = go;
             map[source.transform] = t;

@@ -49,8 +49,6 @@ namespace UnityEngine
             set { tagValue = value; }
         }
 
-        public int layer { get; set; }
-
         public bool activeSelf
         {
             get { return active; }
@@ -217,14 +215,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var found = new List<GameObject>();
-            foreach (var go in Engine.LiveObjects(false))
-                if (go.tagValue == tag)
-                    found.Add(go);
-            return found.ToArray();
-        }
     }
 
     /// <summary>
@@ -240,19 +230,10 @@ namespace UnityEngine
         internal Transform()
         {
             localScale = Vector3.one;
-            localRotation = Quaternion.identity;
         }
 
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; }
-        public Quaternion localRotation { get; set; }
-
-        public Quaternion rotation
-        {
-            get { return localRotation; }
-            set { localRotation = value; }
-        }
-
         public Vector3 lossyScale
         {
             get { return parentT is null ? localScale : Vector3.Scale(parentT.lossyScale, localScale); }

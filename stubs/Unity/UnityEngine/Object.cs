@@ -17,13 +17,6 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        public int GetInstanceID()
-        {
-            if (instanceId == 0)
-                instanceId = System.Threading.Interlocked.Increment(ref nextId);
-            return instanceId;
-        }
-
         internal Object CloneAsset()
         {
             var copy = (Object)MemberwiseClone();
@@ -108,11 +101,6 @@ namespace UnityEngine
             Engine.Destroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            Engine.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             Engine.DontDestroyOnLoad(target);
@@ -129,10 +117,6 @@ namespace UnityEngine
             return found.Count > 0 ? found[0] : null;
         }
 
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return Engine.FindObjects(typeof(T), false).ConvertAll(o => (T)o).ToArray();
-        }
     }
 
     public class Component : Object
@@ -198,10 +182,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled
-        {
-            get { return enabledState && !destroyed; }
-        }
     }
 
     public class MonoBehaviour : Behaviour
@@ -211,21 +191,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             return Engine.StartCoroutine(this, routine);
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            Engine.StopCoroutines(this, routine, null);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Engine.StopCoroutines(this, null, routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            Engine.StopCoroutines(this, null, null);
         }
 
         public void Invoke(string methodName, float time)

@@ -10,10 +10,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get; }
 
-        public bool IsValid()
-        {
-            return name != null;
-        }
     }
 
     public static class SceneManager
