@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public class Object
     {
-        private static int nextId;
-        private int instanceId;
         private string objectName;
         internal bool destroyed;
 
@@ -19,9 +17,7 @@ namespace UnityEngine
 
         internal Object CloneAsset()
         {
-            var copy = (Object)MemberwiseClone();
-            copy.instanceId = 0;
-            return copy;
+            return (Object)MemberwiseClone();
         }
 
         public override string ToString()
