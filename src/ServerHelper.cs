@@ -148,9 +148,8 @@ public static class ServerHelper
         Fetch("/user/balance", null, data =>
         {
             var session = SessionData.Instance;
-            session.UserData.Balance = data.Value<double>("balance");
+            session.Balance = data.Value<double>("balance");
             session.UserData.Currency = data.Value<string>("currency");
-            session.Balance = session.UserData.Balance;
         }, done);
     }
 
@@ -164,7 +163,6 @@ public static class ServerHelper
         user.Level = data.Level ?? new Level();
         user.Balance = data.Balance;
         user.Currency = data.Currency;
-        session.Balance = data.Balance;
 
         var profile = user.Profile;
         session.FirstName = profile.FirstName;
@@ -258,14 +256,11 @@ public static class ServerHelper
             helper.GetAvailableBonuses().AddRange(bonuses.AvailableBonuses);
 
             var popups = data["popups"] as JObject;
-            if (session.BonusPopups != null)
+            session.BonusPopups.Clear();
+            if (popups != null)
             {
-                session.BonusPopups.Clear();
-                if (popups != null)
-                {
-                    foreach (var popup in popups.Properties().Where(p => p.Value is JObject))
-                        session.BonusPopups[popup.Name] = new BonusInfo(popup.Name, (JObject)popup.Value);
-                }
+                foreach (var popup in popups.Properties().Where(p => p.Value is JObject))
+                    session.BonusPopups[popup.Name] = new BonusInfo(popup.Name, (JObject)popup.Value);
             }
         }, done);
     }

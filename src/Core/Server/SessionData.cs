@@ -214,7 +214,12 @@ namespace Core.Server
             get { return string.IsNullOrEmpty(UserData.Profile.UserContact.Email); }
         }
 
-        public double Balance { get; set; }
+        public double Balance
+        {
+            get { return UserData.Balance; }
+            set { UserData.Balance = value; }
+        }
+
         public double TempUserBalance { get; set; }
         public string TempUserEmail { get; set; }
         public RegistrationType RegistrationPopupType { get; set; }

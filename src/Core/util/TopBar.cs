@@ -13,17 +13,11 @@ public class TopBar
     public string ShownEmail { get; private set; }
 
     /// <summary>
-    /// Whether the last change of the balance was animated.
-    /// </summary>
-    public bool Animated { get; private set; }
-
-    /// <summary>
     /// Shows the given balance, which may differ from the session's (a bonus not yet added).
     /// </summary>
     public void UpdateBalance(double balance, bool animate)
     {
         ShownBalance = balance;
-        Animated = animate;
         LogUtil.D(this, string.Format("Balance {0}", StringUtil.FormatMoney(balance, true)));
     }
 
