@@ -50,22 +50,6 @@ public class AccountTests : TestBase
         Until (() => done);
     }
 
-    private static void Splash ()
-    {
-        Scene ("SplashScreen", () =>
-        {
-            var ui = Child ("UI Root (2D)");
-            var ios = Child ("iOS", ui);
-            var bar = Add<LoadingProgressBar> ("Progress Bar", ios);
-            bar.ProgressBar = bar.gameObject.AddComponent<UIProgressBar> ();
-            bar.ProgressLabel = Add<UILabel> ("Label", bar.gameObject);
-            var prepare = ui.AddComponent<PrepareApplication> ();
-            prepare.iOS = ios;
-            prepare.enabled = false;
-        });
-        Engine.Run (1);
-    }
-
     private static UILocalize Localized (string name, GameObject parent)
     {
         var localize = Add<UILocalize> (name, parent);
@@ -222,7 +206,8 @@ public class AccountTests : TestBase
     public void ReconnectOnSplashRestartsLoader ()
     {
         StartServer ();
-        Splash ();
+        Splash (false);
+        Engine.Run (1);
         LostConnection ().TryReconnect ();
         Until (() => SceneManager.GetActiveScene ().name == "SlotmenuDemo");
         Assert.Equal (1, Server.Pings);
@@ -404,7 +389,8 @@ public class AccountTests : TestBase
     [Fact]
     public void PasswordRestoreWithLoaderRestartsIt ()
     {
-        Splash ();
+        Splash (false);
+        Engine.Run (1);
         var popup = OpenRestore ();
         Assert.False (popup.CloseBtn.activeSelf);
         popup.PasswordInput.value = "newpass";
@@ -421,7 +407,8 @@ public class AccountTests : TestBase
     public void DomainChooserSavesTypedDomainAndRestartsLoader ()
     {
         StartServer ();
-        Splash ();
+        Splash (false);
+        Engine.Run (1);
         var chooser = Chooser ();
         Assert.Equal (new[] { "https://api.staging.example", "https://api.example" }, chooser.DomainsList.items);
         Assert.Equal (new[] { "https://static.example" }, chooser.StaticDomainsList.items);

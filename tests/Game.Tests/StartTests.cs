@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Analytics;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnitySlot;
@@ -14,26 +13,15 @@ public class StartTests : TestBase
     private PrepareApplication prepare;
     private LoadingProgressBar bar;
 
-    private void Splash (bool start)
+    private void Loader (bool start)
     {
-        Scene ("SplashScreen", () =>
-        {
-            var root = Child ("UI Root (2D)");
-            var ios = Child ("iOS", root);
-            bar = Add<LoadingProgressBar> ("Progress Bar", ios);
-            bar.ProgressBar = bar.gameObject.AddComponent<UIProgressBar> ();
-            bar.ProgressLabel = Add<UILabel> ("Label", bar.gameObject);
-            prepare = root.AddComponent<PrepareApplication> ();
-            prepare.iOS = ios;
-            prepare.appsFlyerController = Add<AppsFlyerController> ("AppsFlyer");
-            prepare.appsFlyerController.enabled = false;
-            prepare.enabled = start;
-        });
+        prepare = Splash (start);
+        bar = prepare.iOS.GetComponentInChildren<LoadingProgressBar> ();
     }
 
     private void Online ()
     {
-        Splash (false);
+        Loader (false);
         Session.IsOfflineMode = false;
         Session.IsRealMode = true;
     }
@@ -85,7 +73,7 @@ public class StartTests : TestBase
     {
         StartServer ();
         Session.SlotList = new List<SlotInfo> { new SlotInfo { Id = "sweetlife" }, new SlotInfo { Id = "fruit" } };
-        Splash (true);
+        Loader (true);
         Until (() => SceneName () != "SplashScreen");
         Assert.Equal ("SlotmenuDemo", SceneName ());
         Assert.Equal (new[] { "GET /time" }, Take ());
@@ -103,7 +91,7 @@ public class StartTests : TestBase
 
         AndroidDevice.NetworkAvailable = false;
         Session.IsOfflineMode = false;
-        Splash (true);
+        Loader (true);
         Until (() => SceneName () == "SlotmenuDemo");
         Assert.Empty (Take ());
         Assert.True (Session.IsOfflineMode);

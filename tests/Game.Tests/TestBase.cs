@@ -86,6 +86,29 @@ public abstract class TestBase : IDisposable
         SceneManager.LoadScene (name);
     }
 
+    /// <summary>
+    /// The SplashScreen scene as the loader looks it up: "UI Root (2D)" with PrepareApplication, its
+    /// "iOS" container with the "Progress Bar", and a disabled AppsFlyerController.
+    /// </summary>
+    protected static PrepareApplication Splash (bool start)
+    {
+        PrepareApplication prepare = null;
+        Scene ("SplashScreen", () =>
+        {
+            var root = Child ("UI Root (2D)");
+            var ios = Child ("iOS", root);
+            var bar = Add<LoadingProgressBar> ("Progress Bar", ios);
+            bar.ProgressBar = bar.gameObject.AddComponent<UIProgressBar> ();
+            bar.ProgressLabel = Add<UILabel> ("Label", bar.gameObject);
+            prepare = root.AddComponent<PrepareApplication> ();
+            prepare.iOS = ios;
+            prepare.appsFlyerController = Add<Analytics.AppsFlyerController> ("AppsFlyer");
+            prepare.appsFlyerController.enabled = false;
+            prepare.enabled = start;
+        });
+        return prepare;
+    }
+
     protected static T Add<T> (string name, GameObject parent = null) where T : Component
     {
         return Child (name, parent).AddComponent<T> ();
