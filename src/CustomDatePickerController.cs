@@ -144,8 +144,8 @@ public class CustomDatePickerController : MonoBehaviour
         var year = YearsPicker.CurrentValue;
         // IndexOf is zero-based, so +1 gives the month number from 1 to 12.
         var month = Array.IndexOf(Constants.MonthsArray, MonthsPicker.CurrentLabelText) + 1;
-        // Throws if the day picked before the rebuild is past the end of the month.
-        newDate = new DateTime(year, month, day);
+        // A day picked before the rebuild past the end of the month becomes its last day.
+        newDate = new DateTime(year, month, Math.Min(day, DateTime.DaysInMonth(year, month)));
         EventMessenger.Instance.Broadcast("dateRefreshed", newDate);
         PopupManager.Close("CustomDatePickerPopup");
     }

@@ -293,7 +293,7 @@ public static class ServerHelper
             var session = SessionData.Instance;
             session.CashierSettingsDictionary[payTypeAbbr] = data.ToObject<CashierSettingData>(Serializer);
             session.RebillCards = ToList(data["cards"]);
-            session.Mobiles = ToList(data["mobiles"]).ToArray();
+            session.Mobiles = ToList(data["mobiles"]).Select(m => StringUtil.FormatMobile(m) ?? m).ToArray();
         }, done);
     }
 

@@ -41,7 +41,7 @@ public class SettingsFieldsChecker : MonoBehaviour
         return CheckText(form.TownInput, form.TownLabel, true, CityChars, out warning)
             && CheckText(form.PhoneInput, form.PhoneLabel, true, null, out warning)
             && Pass(StringUtil.FormatMobile(Value(form.PhoneInput)) != null, Constants.PhoneFieldError, out warning)
-            && Pass(Regex.IsMatch(Value(form.PostindexInput), "^[0-9]*$"), Constants.PostindexFieldError, out warning);
+            && Pass(Regex.IsMatch(Value(form.PostindexInput), "^[\\d\\w\\-\\ ]{0,20}$"), Constants.PostindexFieldError, out warning);
     }
 
     private static string Value(UIInput input)

@@ -29,7 +29,7 @@ namespace GameServer
         public List<string> Mobiles = new List<string>();
         /// <summary>Reason of the last failed payment, by payment type ("cc", "qiwi", "mk").</summary>
         public Dictionary<string, string> LastBillingError = new Dictionary<string, string>();
-        public int SafeLives;
+        public int SafeLives, SafeHivesLeft;
     }
 
     public class Bonus
@@ -465,15 +465,22 @@ namespace GameServer
             if (game != "safe")
                 throw new ApiError(400, "validation__invalid_param", "Unknown game", "game");
             if (user.SafeLives <= 0)
+            {
                 user.SafeLives = 3;
+                user.SafeHivesLeft = 5;
+            }
             int coef = 0;
             bool door = false;
-            if (Random.Next(100) < 35)
+            // The hives left hide as many bees as lives are left, so a round ends (lives 0) at the
+            // latest with its last hive; a door game ends it too.
+            if (Random.Next(user.SafeHivesLeft--) < user.SafeLives)
                 user.SafeLives--;
             else
             {
                 coef = Random.Next(2, 11);
                 door = Random.Next(100) < 15;
+                if (door)
+                    user.SafeLives = 0;
             }
             return new { score = coef * 10.0, coef = coef, start_door_game = door, lives = user.SafeLives };
         }

@@ -45,7 +45,7 @@ public class AccountTests : TestBase
     private static void LoginChain ()
     {
         var done = false;
-        var controller = Add<GameHallController> ("Controller");
+        var controller = Add<GameHallControllerDemo> ("Controller");
         typeof (BaseController).GetMethod ("Login", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (controller, new object[] { (Action) (() => done = true) });
         Until (() => done);
     }
@@ -178,14 +178,13 @@ public class AccountTests : TestBase
         Assert.True (Session.CanChangeReferrer && Session.CanChangeTransactionId);
     }
 
-    /// <summary>Job 4: in the game hall the reconnect pop-up logs out, waits 3.5 s, pings and re-runs Init.</summary>
+    /// <summary>Job 4: in the game hall the reconnect pop-up logs out, waits 3.5 s, pings and re-runs Init, which logs in again.</summary>
     [Fact]
     public void ReconnectInGamehallPingsAndRerunsInit ()
     {
         StartServer ();
-        Scene ("Gamehall", () => Add<GameHallController> ("UI Root (2D)"));
-        Engine.Run (1);
-        Session.IsLoggedIn = true;
+        Hall ();
+        Assert.Equal (1, Count ("POST /user/register"));
         GameState.CurrentGame.IsError = true;
         Engine.Log.Clear ();
         var reconnect = LostConnection ();
@@ -199,6 +198,8 @@ public class AccountTests : TestBase
         Assert.Equal (1, Server.Pings);
         Assert.False (GameState.CurrentGame.IsError);
         Assert.Single (Engine.Log, "CheckDomains => True");
+        Until (() => Count ("POST /cashier/settings") == 6);
+        Assert.True (Session.IsLoggedIn && Count ("POST /user/fastlogin") == 2 && Count ("POST /user/info") == 2);
     }
 
     /// <summary>Job 4: on the splash screen a reconnect restarts the loader.</summary>

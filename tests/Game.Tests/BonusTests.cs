@@ -122,15 +122,7 @@ public class BonusTests : TestBase
             if (prepare != null)
                 prepare (Server);
         }
-        Bonuses (next => ServerHelper.GetUserInfo (() => ServerHelper.GetCashierSettings ("qiwi", () => ServerHelper.GetCashierSettings ("mk", () =>
-            ServerHelper.GetCashierSettings ("cc", next)))));
-    }
-
-    private static void Bonuses (Action<Action> first)
-    {
-        var done = false;
-        first (() => ServerHelper.GetBonuses (() => done = true));
-        Until (() => done);
+        Hall ();
     }
 
     private bool Asked (string request)
@@ -247,7 +239,9 @@ public class BonusTests : TestBase
         Assert.True (Asked ("GET /missing/broken.jpg") && !Opened (Sys));
         lock (Server.Lock)
             Server.Bonuses.RemoveAll (b => b.SysName == "added");
-        Bonuses (next => next ());
+        var done = false;
+        ServerHelper.GetBonuses (() => done = true);
+        Until (() => done);
         Assert.NotNull (Choose ("Added"));
         Assert.Equal (30, Session.BonusPopups["Added"].Sum);
     }
@@ -266,7 +260,7 @@ public class BonusTests : TestBase
         });
         var p = Choose ("eightdays1");
         Assert.True (p.WelcomeBonusContainer.activeSelf && p.RemainingTimeContainer.activeSelf && !p.OrdinalBonusContainer.activeSelf);
-        Assert.Equal (new[] { "Bonus", "Deposit 1,000", "More", "100%", "23", "59" },
+        Assert.Equal (new[] { "Bonus", "Deposit 1,000", "More", "100%", "191", "59" },
             Texts (p.WelcomeBonusContainer, "Header", "MainText", "AdditionalText", "Value").Concat (new[] { p.HoursLabel.text, p.MinutesLabel.text }));
         var seconds = int.Parse (p.SecondsLabel.text);
         Engine.Run (31);
@@ -318,7 +312,7 @@ public class BonusTests : TestBase
         Engine.Run (1);
         var p = Find<RealBonusPopupController> ();
         Assert.True (p.WelcomeBonusContainer.activeSelf && p.RemainingTimeContainer.activeSelf && !p.AdditionalBonusContainer.activeSelf);
-        Assert.Equal ("23", p.HoursLabel.text);
+        Assert.Equal ("191", p.HoursLabel.text);
         PopupManager.Close (Old);
         Choose ("added");
         Session.UserData.Currency = "USD";

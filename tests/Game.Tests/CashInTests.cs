@@ -26,7 +26,7 @@ public class CashInTests : TestBase
             if (prepare != null)
                 prepare (user);
         }
-        Load ();
+        Hall ();
         Session.CashierInPaymentType = type;
         Engine.RegisterPrefab ("RegistrationPopup", () => new GameObject ("RegistrationPopup"));
         Engine.RegisterPrefab ("QiwiPopup", () => new GameObject ("QiwiPopup"));
@@ -52,14 +52,6 @@ public class CashInTests : TestBase
             cash.applyCollider = Add<BoxCollider> ("ApplyButton", go);
         });
         Engine.Run (2);
-    }
-
-    private void Load ()
-    {
-        var done = false;
-        ServerHelper.GetUserInfo (() => ServerHelper.GetCashierSettings ("qiwi", () =>
-            ServerHelper.GetCashierSettings ("mk", () => ServerHelper.GetCashierSettings ("cc", () => done = true))));
-        Until (() => done);
     }
 
     private string Label (int i) => cash.sumsToggles[i].transform.Find ("Label").GetComponent<UILabel> ().text;
@@ -202,14 +194,14 @@ public class CashInTests : TestBase
         Assert.Equal (-1, Session.TempIndexBillingSum[0]);
     }
 
-    /// <summary>The card picker always offers the new card; the phone picker adds a number, re-asking for an invalid one.</summary>
+    /// <summary>The card picker always offers the new card; the phone picker lists formatted numbers with the current one selected and adds a number, re-asking for an invalid one.</summary>
     [Fact]
     public void NumberPickersChooseOrAddANumber ()
     {
         Open (PaymentType.CreditCard, u =>
         {
             u.Cards.Add (Card1);
-            u.Mobiles.Add ("79031112233");
+            u.Mobiles.AddRange (new[] { "79031112233", "79265550102" });
         });
         Assert.Equal (Card1, cash.numberInput.text);
         cash.OnSelectNumber ();
@@ -224,16 +216,17 @@ public class CashInTests : TestBase
         NativePicker.Instance.Cancel ();
 
         cash.TogglePaymentType (PaymentType.Mobile);
-        Assert.Equal ("+7 (903) 111-22-33", cash.numberInput.text);
+        Assert.Equal ("+7 (926) 555-01-02", cash.numberInput.text);
         cash.OnSelectNumber ();
-        Assert.Equal (new[] { "79031112233", Constants.DialogAddButton }, NativePicker.Instance.Current.Items);
+        Assert.Equal (new[] { "+7 (903) 111-22-33", "+7 (926) 555-01-02", Constants.DialogAddButton }, NativePicker.Instance.Current.Items);
         Assert.Equal (Constants.DialogMobileTitleLbl, NativePicker.Instance.Current.Title);
-        NativePicker.Instance.Pick (1);
+        Assert.Equal (1, NativePicker.Instance.Current.SelectedIndex);
+        NativePicker.Instance.Pick (2);
         Press (Constants.DialogOkayButton, "123");
         Assert.Equal (Constants.PhoneFieldError, AndroidDevice.Toasts.Single ());
         Press (Constants.DialogOkayButton, "8 903 444 55 66");
         Assert.Equal ("+7 (903) 444-55-66", cash.numberInput.text);
-        Assert.Equal (new[] { "79031112233", "79034445566" }, Session.Mobiles);
+        Assert.Equal (new[] { "+7 (903) 111-22-33", "+7 (926) 555-01-02", "+7 (903) 444-55-66" }, Session.Mobiles);
         cash.OnSelectNumber ();
         NativePicker.Instance.Pick (0);
         Assert.Equal ("+7 (903) 111-22-33", cash.numberInput.text);
@@ -247,9 +240,9 @@ public class CashInTests : TestBase
         cash.OnConfirmPayment ();
         Assert.True (PopupManager.IsPopupOpened ("RegistrationPopup"));
         Assert.Equal (RegistrationType.Billing, Session.RegistrationPopupType);
-        lock (Server.Lock)
-            user.Email = "player@mail.example";
-        Load ();
+        var changed = false;
+        ServerHelper.ChangeEmail ("player@mail.example", () => changed = true, null);
+        Until (() => changed);
         cash.OnConfirmPayment ();
         Assert.Equal (Constants.CashboxSelectMobileErrorMessage, AndroidDevice.Toasts.Single ());
         Assert.True (cash.applyCollider.enabled && Idle && Last () == null);

@@ -88,9 +88,7 @@ public class SettingsTests : TestBase
         Register ();
         if (profile != null)
             profile (Server.Users[0]);
-        var done = false;
-        ServerHelper.LoadUserData (() => done = true);
-        Until (() => done);
+        Hall ();
     }
 
     static void Check (SettingsController s, GameObject label, string text)
@@ -252,7 +250,7 @@ public class SettingsTests : TestBase
         Press ("OK", "8 912 345 67 89");
         Assert.Equal ("+7 (912) 345-67-89", s.PhoneInput.value);
         s.SaveForm ();
-        Assert.Equal (Constants.PostindexFieldError, Toast);
+        Assert.Equal ("SW1A 1AA", Session.ZipCode);
     }
 
     /// <summary>Save errors are toasted; a mobile error reloads the user.</summary>
@@ -387,7 +385,7 @@ public class SettingsTests : TestBase
         return Object.FindObjectOfType<CustomDatePickerController> ();
     }
 
-    /// <summary>Job 17: starts on the birth date; ClosePopup sends the picked date to settings.</summary>
+    /// <summary>Job 17: starts on the birth date; ClosePopup sends the picked date, kept within the month, to settings.</summary>
     [Fact]
     public void DatePickerSendsPickedDateToSettings ()
     {
@@ -396,8 +394,9 @@ public class SettingsTests : TestBase
         var d = DatePicker ();
         Assert.Equal (("March", 10, 1985), (d.MonthsPicker.CurrentLabelText, d.DaysPicker.CurrentValue, d.YearsPicker.CurrentValue));
         d.YearsPicker.SelectValue (1992);
+        d.MonthsPicker.Select (0);
+        d.DaysPicker.SelectValue (31);
         d.MonthsPicker.Select (1);
-        d.DaysPicker.SelectValue (29);
         d.ClosePopup ();
         Assert.Equal ("29.02.1992", s.BirthDateInput.value);
         Engine.Run (1);

@@ -111,7 +111,7 @@ public class SlotTests : TestBase
     [Fact]
     public void SafeBonusPlaysServerPicksUntilLivesRunOut ()
     {
-        BonusScene (97);
+        BonusScene (4);
         safe.OnTouch (hives[1]);
         safe.OnTouch (hives[2]);
         Assert.Equal ("Hiding", peeps.CurrentState);
@@ -137,7 +137,7 @@ public class SlotTests : TestBase
     [Fact]
     public void SafeBonusDoorGameAndServerError ()
     {
-        BonusScene (9);
+        BonusScene (19);
         safe.OnTouch (hives[0]);
         Assert.InRange (Wait (() => safe.transform.Find ("Door").gameObject.activeSelf), 8.15, 8.3);
         Assert.False (hives[0].transform.parent.gameObject.activeSelf);

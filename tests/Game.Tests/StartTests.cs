@@ -97,16 +97,18 @@ public class StartTests : TestBase
         Assert.True (Session.IsOfflineMode);
     }
 
-    /// <summary>Job 2: online StartLoad loads properties and terms, goes Russian, registers and opens the gamehall.</summary>
+    /// <summary>Job 2: online StartLoad loads properties and terms, goes Russian, registers and opens the gamehall, which loads the player.</summary>
     [Fact]
     public void OnlineStartRegistersAndOpensGamehall ()
     {
         StartServer ();
-        Engine.RegisterScene ("Gamehall", () => Child ("UI Root (2D)"));
+        Engine.RegisterScene ("Gamehall", () => Add<GameHallController> ("UI Root (2D)"));
         Online ();
         Call ("StartLoad");
         Until (() => SceneName () == "Gamehall");
-        Assert.Equal (new[] { "GET /properties/com_example_slots-and.properties", "GET /terms/1.csv", "POST /user/fastlogin", "POST /user/login", "POST /user/register" }, Take ());
+        Until (() => TopBar.Instance.ShownLogin == Server.Users[0].FakeName);
+        Assert.Equal (new[] { "GET /properties/com_example_slots-and.properties", "GET /terms/1.csv", "POST /user/fastlogin", "POST /user/login", "POST /user/register",
+            "POST /user/info", "POST /user/bonuses", "POST /cashier/settings", "POST /cashier/settings", "POST /cashier/settings" }, Take ());
         Assert.True (Session.AutoTermsEnabled);
         Assert.Equal ("1", Session.TermsVersion);
         Assert.Equal ("Russian", Localization.language);
@@ -114,6 +116,7 @@ public class StartTests : TestBase
         Assert.True (prepare.appsFlyerController.enabled);
         Assert.Equal (Server.Users[0].FKey, GamePrefs.GetString ("credential"));
         Assert.Equal (3, Session.SlotList.Count);
+        Assert.True (Session.CashierSettingsDictionary.ContainsKey ("mk") && Session.UserBonuses != null && Session.UserData.Level != null);
     }
 
     /// <summary>The full bar holds the gamehall back until the user is logged in.</summary>

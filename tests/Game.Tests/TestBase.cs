@@ -78,6 +78,16 @@ public abstract class TestBase : IDisposable
     }
 
     /// <summary>
+    /// Opens the Gamehall scene ("UI Root (2D)" with GameHallController) and waits until the hall
+    /// has logged in if needed and loaded the player's data, bonuses and cashier settings.
+    /// </summary>
+    protected static void Hall ()
+    {
+        Scene ("Gamehall", () => Add<GameHallController> ("UI Root (2D)"));
+        Until (() => TopBar.Instance.ShownLogin != null);
+    }
+
+    /// <summary>
     /// Loads a scene built by the given builder, as Unity loads a scene asset.
     /// </summary>
     protected static void Scene (string name, Action build)

@@ -266,7 +266,7 @@ namespace Core.Server
         public int[] TempOtherBillingSum { get; private set; }
 
         /// <summary>
-        /// Adds a phone number once; numbers are kept in the short form sent to the server.
+        /// Adds a phone number once; numbers are kept in the form the deposit screen shows.
         /// </summary>
         public void AddMobile(string mobile)
         {
@@ -274,7 +274,7 @@ namespace Core.Server
             {
                 return;
             }
-            Mobiles = Mobiles.Concat(new[] { StringUtil.ShortMobile(mobile) }).ToArray();
+            Mobiles = Mobiles.Concat(new[] { StringUtil.FormatMobile(mobile) ?? mobile }).ToArray();
         }
 
         public bool HasMobile(string mobile)
