@@ -293,7 +293,8 @@ public static class ServerHelper
             var session = SessionData.Instance;
             session.CashierSettingsDictionary[payTypeAbbr] = data.ToObject<CashierSettingData>(Serializer);
             session.RebillCards = ToList(data["cards"]);
-            session.Mobiles = ToList(data["mobiles"]).Select(m => StringUtil.FormatMobile(m) ?? m).ToArray();
+            session.Mobiles = new string[0];
+            ToList(data["mobiles"]).ForEach(session.AddMobile);
         }, done);
     }
 

@@ -712,7 +712,7 @@ public class SettingsController : BaseController
         }
     }
 
-    private bool IsValidZipCode(string value)
+    public bool IsValidZipCode(string value)
     {
         // Allows 1 to 20 characters made of word characters (letters, digits, underscore), hyphens
         // and spaces, e.g. "SW1A 1AA" or "123-45". An empty string fails.

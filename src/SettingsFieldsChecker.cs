@@ -38,10 +38,11 @@ public class SettingsFieldsChecker : MonoBehaviour
             return false;
         }
         var form = FindObjectOfType<SettingsController>();
+        var zip = Value(form.PostindexInput);
         return CheckText(form.TownInput, form.TownLabel, true, CityChars, out warning)
             && CheckText(form.PhoneInput, form.PhoneLabel, true, null, out warning)
             && Pass(StringUtil.FormatMobile(Value(form.PhoneInput)) != null, Constants.PhoneFieldError, out warning)
-            && Pass(Regex.IsMatch(Value(form.PostindexInput), "^[\\d\\w\\-\\ ]{0,20}$"), Constants.PostindexFieldError, out warning);
+            && Pass(zip.Length == 0 || form.IsValidZipCode(zip), Constants.PostindexFieldError, out warning);
     }
 
     private static string Value(UIInput input)
