@@ -437,9 +437,9 @@ public class RealBonusLocalizedPopupController : BaseController
     }
 
     /// <summary>
-    /// Ticks once per second. The first tick shows leftSeconds−1 straight away. Only the Hours
-    /// component is shown, so a remaining time of one day or more wraps around. For example, 90000
-    /// s shows 01:00:00 on the first tick (89999 s).
+    /// Ticks once per second. The first tick shows leftSeconds−1 straight away. All the hours left
+    /// are shown, so a remaining time of one day or more counts past 24. For example, 90000 s
+    /// shows 24:59:59 on the first tick (89999 s).
     /// </summary>
     private IEnumerator RemainingTimeCountdown(int leftSeconds)
     {
