@@ -393,20 +393,17 @@ namespace UnityEngine
             return found;
         }
 
-        internal static List<Object> FindObjects(Type type, bool firstOnly)
+        internal static Object FindObject(Type type)
         {
-            var found = new List<Object>();
             foreach (var go in LiveObjects(false))
             {
                 if (type.IsInstanceOfType(go))
-                    found.Add(go);
+                    return go;
                 foreach (var c in go.components)
                     if (!c.destroyed && type.IsInstanceOfType(c))
-                        found.Add(c);
-                if (firstOnly && found.Count > 0)
-                    break;
+                        return c;
             }
-            return found;
+            return null;
         }
     }
 }

@@ -56,7 +56,7 @@ namespace UnityEngine
                 }
             }
             if (!live && c is MonoBehaviour m)
-                StopCoroutines(m, null, null);
+                StopCoroutines(m);
         }
 
         internal static void SyncTree(GameObject go)
@@ -267,7 +267,7 @@ namespace UnityEngine
             c.destroyed = true;
             if (c is MonoBehaviour m)
             {
-                StopCoroutines(m, null, null);
+                StopCoroutines(m);
                 CancelInvoke(m, null);
             }
         }

@@ -214,7 +214,6 @@ namespace UnityEngine
                     return go;
             return null;
         }
-
     }
 
     /// <summary>
@@ -234,6 +233,7 @@ namespace UnityEngine
 
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; }
+
         public Vector3 lossyScale
         {
             get { return parentT is null ? localScale : Vector3.Scale(parentT.lossyScale, localScale); }

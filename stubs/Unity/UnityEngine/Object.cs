@@ -109,10 +109,8 @@ namespace UnityEngine
 
         public static Object FindObjectOfType(Type type)
         {
-            var found = Engine.FindObjects(type, true);
-            return found.Count > 0 ? found[0] : null;
+            return Engine.FindObject(type);
         }
-
     }
 
     public class Component : Object
@@ -177,7 +175,6 @@ namespace UnityEngine
                 Engine.Sync(this);
             }
         }
-
     }
 
     public class MonoBehaviour : Behaviour

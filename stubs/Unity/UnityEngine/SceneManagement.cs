@@ -9,7 +9,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public string name { get; }
-
     }
 
     public static class SceneManager
