@@ -352,8 +352,8 @@ public abstract class BaseController : MonoBehaviour
 
     protected void GetSkin (Action listener)
     {
-        // The skin request runs only in real mode and can switch to demo. On error the listener is
-        // not called.
+        // The skin request runs only in real mode and can switch to demo. On error the mode stays
+        // as it is.
         if (session.IsRealMode)
         {
             ServerHelper.SendRequest (new SkinRequest (session.DeviceIdentifier), (UserSkin data) =>
@@ -365,6 +365,7 @@ public abstract class BaseController : MonoBehaviour
             , (err) =>
             {
                 LogUtil.D ("[BaseController] Failed load game skin");
+                listener.Invoke ();
             });
 
             return;

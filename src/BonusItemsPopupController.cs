@@ -164,7 +164,7 @@ public class BonusItemsPopupController : MonoBehaviour
             }
             else if (SessionData.Instance.BonusPopups.ContainsKey(item.SysName))
             {
-                MoreInfo.gameObject.transform.Find("Link").GetComponent<UILabel>().text = Constants.BonusGetInformation;
+                MoreInfo.gameObject.transform.Find("BurzhLinkText").GetComponent<UILabel>().text = Constants.BonusGetInformation;
                 MoreInfo.gameObject.transform.Find("BurzhLinkText").gameObject.SetActive(true);
                 // The button label holds the bonus system name rather than display text.
                 MoreInfo.gameObject.transform.Find("BurzhLinkButton").GetComponent<UILabel>().text = item.SysName;
@@ -230,6 +230,7 @@ public class BonusItemsPopupController : MonoBehaviour
         {
             NGUITools.DestroyChildren(Rows[i]);
         }
+        ItemsList.Clear();
 
         Navigation.transform.Find("CurrentPage").GetComponent<UILabel>().text = CurrentPage.ToString();
 

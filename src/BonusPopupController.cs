@@ -4,6 +4,7 @@ using Core.Server.Response.User;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnitySlot;
 using UnityEngine;
 using UnityEngine.UI;
@@ -160,7 +161,7 @@ public class BonusPopupController : BaseController
                 {
                     // Rounded up, so a minimum deposit of "12.3" gives a sum of 13. The sum is 30
                     // when "added" is not available.
-                    double doubleSum = double.Parse(added.MinDepSum);
+                    double doubleSum = double.Parse(added.MinDepSum, CultureInfo.InvariantCulture);
                     bonusInfo.Sum = (int)Math.Ceiling(doubleSum);
                 }
                 else

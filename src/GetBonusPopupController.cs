@@ -17,9 +17,9 @@ public class GetBonusPopupController : MonoBehaviour
 
     void Start()
     {
-        LogUtil.D("[GetBonusPopupController] sys name => " + SysName);
         SessionData session = SessionData.Instance;
         SysName = session.ReceivedBonus.SysName;
+        LogUtil.D("[GetBonusPopupController] sys name => " + SysName);
 
         if (IsChargeAfterClosing())
         {

@@ -284,7 +284,7 @@ public class SettingsController : BaseController
         }
         if (SoundCheckbox != null)
         {
-            SoundCheckbox.GetComponent<UIToggle>().startsActive = session.IsPlaySound;
+            SoundCheckbox.GetComponent<UIToggle>().value = session.IsPlaySound;
         }
         if (NotificationCheckbox != null)
         {
@@ -541,7 +541,7 @@ public class SettingsController : BaseController
         if (string.IsNullOrEmpty(CountryLabel.GetComponent<UILabel>().text))
         {
             var warningIco = CountryLabel.transform.Find("WarningIcon").gameObject.GetComponent<UISprite>();
-            var fieldText = activeControl.transform.Find("HiddenInputLabel").gameObject.GetComponent<UILocalize>().key;
+            var fieldText = CountryLabel.transform.Find("HiddenInputLabel").gameObject.GetComponent<UILocalize>().key;
             var fieldLabel = Localization.Get(fieldText);
 
             warningIco.enabled = false;

@@ -86,16 +86,17 @@ namespace Analytics {
 				if (session.CanChangeReferrer &&
 					!String.IsNullOrEmpty(Referrer)) {
 
+					var referrer = Referrer;
 					var changeReferrerWithTransactionId = false;
 					if (session.CanChangeTransactionId && !String.IsNullOrEmpty(TransactionId)) {
-						// When a click id exists, it replaces the referrer, and the flag tells the
-						// server which of the two it is receiving.
-						Referrer = TransactionId;
+						// When a click id exists, it is sent in place of the referrer, and the flag
+						// tells the server which of the two it is receiving.
+						referrer = TransactionId;
 						changeReferrerWithTransactionId = true;
 					}
-					ServerHelper.ChangeReferrer(Referrer, changeReferrerWithTransactionId, (success) => {
+					ServerHelper.ChangeReferrer(referrer, changeReferrerWithTransactionId, (success) => {
 						if (success) {
-							PlayerPrefs.SetString("googleReferrer", Referrer);
+							PlayerPrefs.SetString("googleReferrer", referrer);
 							session.CanChangeReferrer = false;
 						}
 					});
@@ -103,8 +104,7 @@ namespace Analytics {
 
 				if (session.CanChangeTransactionId &&
 					!String.IsNullOrEmpty(TransactionId)) {
-					// This compares Referrer, which may already hold the click id from the step
-					// above; on a match the flag is cleared without calling the server.
+					// For the partner campaign the flag is cleared without calling the server.
 					if (!String.Equals(Referrer, "samplepartner", StringComparison.OrdinalIgnoreCase)) {
 						ServerHelper.ChangeTransactionId(TransactionId, (success) => {
 							if (success) {

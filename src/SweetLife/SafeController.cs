@@ -152,11 +152,10 @@ namespace SweetLife
             System.Action onSuccess =() =>
             {
                 base.Invoke("PlayHitSound", 0.2f);
-                // A nonzero score means the pick won. A door game still reschedules
-                // PrepareNextChoice, but idle is cancelled and the door scene loads at 8 s.
+                // A nonzero score means the pick won. A door game allows no further pick: idle is
+                // cancelled and the door scene loads at 8 s.
                 if (GameState.BonusGame.Score != 0)
                 {
-                    base.Invoke("PrepareNextChoice", 2.3f);
                     bearCrawls.Play("Win");
                     base.Invoke("PlayBeehiveWinAnimation", 0.5f);
                     base.Invoke("PlayWinSound", 1.5f);
@@ -165,6 +164,10 @@ namespace SweetLife
                         CancelInvoke("ProcessIdle");
                         base.Invoke("StartScoreAnimation", 2f);
                         base.Invoke("LoadDoor", 8f);
+                    }
+                    else
+                    {
+                        base.Invoke("PrepareNextChoice", 2.3f);
                     }
                 }
                 else

@@ -126,10 +126,9 @@ namespace UnitySlot {
 		public static float GetiOSVersion () {
 			float retValue = -1;
 			string versionString = SystemInfo.operatingSystem.Replace ("iPhone OS ", string.Empty);
-			// Only the first character is parsed, so "iPhone OS 9.3" gives 9. TryParse always
-			// overwrites the -1, leaving 0 when parsing fails. An empty remainder makes Substring
-			// throw.
-			float.TryParse (versionString.Substring (0, 1), out retValue);
+			// Only the major number is parsed, so "iPhone OS 10.3" gives 10. TryParse always
+			// overwrites the -1, leaving 0 when parsing fails.
+			float.TryParse (versionString.Split ('.')[0], out retValue);
 
 			return retValue;
 		}

@@ -145,7 +145,7 @@ public class AccountTests : TestBase
         Assert.False (Session.CanChangeReferrer || Session.CanChangeTransactionId);
     }
 
-    /// <summary>Job 3: organic data changes nothing, "{clickid}" is missing, failures retry four times.</summary>
+    /// <summary>Job 3: organic data changes nothing, "{clickid}" is missing, the partner sends no click id, failures retry four times.</summary>
     [Fact]
     public void ConversionDataBranches ()
     {
@@ -169,11 +169,16 @@ public class AccountTests : TestBase
         Assert.False (PlayerPrefs.HasKey ("realTransactionId"));
         Assert.Equal (0, Count ("POST /user/transaction"));
         Engine.Run (200);
+        af.didReceiveConversionData (Conversion ("Non-organic", "samplepartner", "c-5"));
+        Until (() => !Session.CanChangeReferrer && !Session.CanChangeTransactionId);
+        Assert.Equal ("c-5", Me ().Referral);
+        Assert.Equal (0, Count ("POST /user/transaction"));
+        Engine.Run (200);
 
         CookieJar.Clear ();
         af.didReceiveConversionData (Conversion ("Non-organic", "partner2", "c-9"));
         Engine.Run (900);
-        Assert.Equal (5, Count ("POST /user/referrer"));
+        Assert.Equal (6, Count ("POST /user/referrer"));
         Assert.Equal (4, Count ("POST /user/transaction"));
         Assert.True (Session.CanChangeReferrer && Session.CanChangeTransactionId);
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Core.Server.Response.User;
 using Newtonsoft.Json.Linq;
@@ -193,7 +194,7 @@ public class BonusTests : TestBase
         Assert.True (pay.Type == "qiwi" && pay.Sum == 500 && pay.Number == "79001234567");
     }
 
-    /// <summary>Job 5: the first unseen bonus past its interval is shown and remembered; reopening only closes; the list resets.</summary>
+    /// <summary>Job 5: the first unseen bonus past its interval is shown and remembered; reopening only closes; the list resets; one without images is skipped.</summary>
     [Fact]
     public void AutomaticChoiceRemembersAndResetsShownBonuses ()
     {
@@ -217,6 +218,12 @@ public class BonusTests : TestBase
         Session.IsCashierRefresh = false;
         Assert.True (Choose (null, false) != null && Session.BonusSysNameToShow == "lvlup");
         Assert.Equal (new[] { "lvlup" }, GamePrefs.GetShowedBonuses ("ShowedBonuses"));
+        lock (Server.Lock)
+            Offer (Server, "bare", new JObject ());
+        ServerHelper.GetBonuses (() => Session.IsCashierRefresh = false);
+        Until (() => !Session.IsCashierRefresh);
+        Assert.Null (Choose (null, false));
+        Assert.Equal (new[] { "lvlup" }, GamePrefs.GetShowedBonuses ("ShowedBonuses"));
     }
 
     /// <summary>Job 5: no bonuses, a requested bonus the user lacks, added's sums, a failed image.</summary>
@@ -234,7 +241,9 @@ public class BonusTests : TestBase
         });
         Assert.True (Choose ("lvlup").WelcomeBonusContainer.activeSelf && Session.BonusSysNameToShow == "eightdays1");
         Assert.True (GamePrefs.GetShowedBonuses ("ShowedBonuses").Count == 0 && GamePrefs.GetLong ("LastShow_eightdays1", 0) == 0);
+        CultureInfo.CurrentCulture = new CultureInfo ("de-DE");
         Assert.Equal ("M 13", Texts (Choose ("added").OrdinalBonusContainer, "MainText")[0]);
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Assert.Null (Choose ("broken"));
         Assert.True (Asked ("GET /missing/broken.jpg") && !Opened (Sys));
         lock (Server.Lock)

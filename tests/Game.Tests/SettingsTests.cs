@@ -208,13 +208,17 @@ public class SettingsTests : TestBase
         Assert.True (PopupManager.IsPopupOpened ("Setting"));
     }
 
-    /// <summary>Prompt checks for names, town, zip and phone; the step checks.</summary>
+    /// <summary>Prompt checks for names, town, zip and phone; no country; the step checks.</summary>
     [Fact]
     public void FormFieldsAndStepsRejectBadInput ()
     {
         Session.IsRealMode = true;
         GamePrefs.Add ("SettingsActiveTab", 1);
         var s = Settings ();
+        s.CountryLabel.GetComponent<UILabel> ().text = "";
+        s.ShowCountryPicker ();
+        NativePicker.Instance.Cancel ();
+        Assert.Equal ("Fill in the field: Country", Toast);
         Check (s, s.NameLabel, "Anna-Maria");
         Assert.Equal ("Wrong value in the field: Name", Toast);
         Assert.Equal ("textfields_anketa_bad", Background (s.NameLabel));

@@ -133,15 +133,22 @@ public class SlotTests : TestBase
         Assert.Equal (50 + won, bar.Win);
     }
 
-    /// <summary>Job 19 rules: a door win loads the door scene, a server error ends the bonus.</summary>
+    /// <summary>Job 19 rules: a door win takes no more picks and loads the door scene, a server error ends the bonus.</summary>
     [Fact]
     public void SafeBonusDoorGameAndServerError ()
     {
         BonusScene (19);
+        var start = Time.time;
         safe.OnTouch (hives[0]);
-        Assert.InRange (Wait (() => safe.transform.Find ("Door").gameObject.activeSelf), 8.15, 8.3);
+        Until (() => Time.time > start + 3);
+        safe.OnTouch (hives[1]);
+        Until (() => safe.transform.Find ("Door").gameObject.activeSelf);
+        Assert.InRange (Time.time - start, 8.15, 8.3);
+        Assert.Single (Server.Requests, "POST /game/bonus");
         Assert.False (hives[0].transform.parent.gameObject.activeSelf);
         Assert.Equal (50 + GameState.BonusGame.Score, bar.Win);
+        safe.enabled = false;
+        safe.enabled = true;
         CookieJar.Clear ();
         safe.OnTouch (hives[1]);
         Until (() => slot.slotState == SlotGameState.Idle);

@@ -133,7 +133,7 @@ public class StartTests : TestBase
         Until (() => SceneName () == "Gamehall", 5);
     }
 
-    /// <summary>Game mode from the settings file (real, demo, download error); skin switches to demo.</summary>
+    /// <summary>Game mode from the settings file (real, demo, download error); skin switches to demo; a skin error goes on.</summary>
     [Fact]
     public void GameModeAndSkinFollowServer ()
     {
@@ -165,6 +165,10 @@ public class StartTests : TestBase
         Call ("GetSkin", next);
         Until (() => done == 5);
         Assert.True (!Session.IsRealMode && Session.IsOfflineMode);
+        Session.IsRealMode = true;
+        Environment.SetEnvironmentVariable ("GAME_SERVER_URL", null);
+        Call ("GetSkin", next);
+        Until (() => done == 6);
     }
 
     /// <summary>Saved fast key logs in fast; bad key falls back to login; wrong password opens restore.</summary>

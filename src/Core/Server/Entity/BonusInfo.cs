@@ -70,7 +70,8 @@ namespace Core.Server.Entity
 
         /// <summary>
         /// Picks a random image path, formats additionalName into its {0} placeholder and keeps the
-        /// result in Url. For example, "/img/{0}.png" with "_rus" becomes "/img/_rus.png".
+        /// result in Url. For example, "/img/{0}.png" with "_rus" becomes "/img/_rus.png". With no
+        /// image paths the result is empty.
         /// </summary>
         public string PrepareRandomImageUrl(String additionalName = "")
         {
@@ -82,7 +83,7 @@ namespace Core.Server.Entity
                 url = ImageUrls[index];
             }
             Url = additionalName.Equals(String.IsNullOrEmpty(additionalName)) ? url : String.Format(url, additionalName);
-            return ("https://static.bonus-images.example" + Url);
+            return String.IsNullOrEmpty(Url) ? Url : ("https://static.bonus-images.example" + Url);
         }
 
         /// <summary>
