@@ -241,9 +241,10 @@ public class BonusTests : TestBase
         });
         Assert.True (Choose ("lvlup").WelcomeBonusContainer.activeSelf && Session.BonusSysNameToShow == "eightdays1");
         Assert.True (GamePrefs.GetShowedBonuses ("ShowedBonuses").Count == 0 && GamePrefs.GetLong ("LastShow_eightdays1", 0) == 0);
+        var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo ("de-DE");
         Assert.Equal ("M 13", Texts (Choose ("added").OrdinalBonusContainer, "MainText")[0]);
-        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        CultureInfo.CurrentCulture = culture;
         Assert.Null (Choose ("broken"));
         Assert.True (Asked ("GET /missing/broken.jpg") && !Opened (Sys));
         lock (Server.Lock)

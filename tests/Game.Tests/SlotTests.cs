@@ -144,7 +144,8 @@ public class SlotTests : TestBase
         safe.OnTouch (hives[1]);
         Until (() => safe.transform.Find ("Door").gameObject.activeSelf);
         Assert.InRange (Time.time - start, 8.15, 8.3);
-        Assert.Single (Server.Requests, "POST /game/bonus");
+        lock (Server.Lock)
+            Assert.Single (Server.Requests, "POST /game/bonus");
         Assert.False (hives[0].transform.parent.gameObject.activeSelf);
         Assert.Equal (50 + GameState.BonusGame.Score, bar.Win);
         safe.enabled = false;
