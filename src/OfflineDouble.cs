@@ -11,18 +11,18 @@ using Random = System.Random;
 public static class OfflineDouble
 {
     /// <summary>
-    /// Each call deserializes this text into a new object, and FCD then overwrites its cards and
-    /// win.
+    /// Each call deserializes this text into a new object, and PlayFiveCardsDouble then overwrites
+    /// its cards and win.
     /// </summary>
     static string Template;
     static Random rnd;
 
-    public static int cdc;
-    public static int csdc;
+    public static int doubleCard;
+    public static int doubleCardRank;
 
-    static int jCard;
-    static int aCard;
-    static int tCard;
+    static int jokerCard;
+    static int aceCard;
+    static int twoCard;
 
 
     // ############################################################################################################
@@ -32,9 +32,9 @@ public static class OfflineDouble
     {
         Template = "{\"data\":{\"cards\":[8,19,26,39,30],\"win\":1,\"balance\":\"0\",\"level\":{\"exp\":0,\"progress\":0,\"points\":\"0\",\"current_level\":{\"level\":0,\"sysname\":\"start\",\"name\":\"Начальный\",\"max_exp\":10,\"min_exp\":0,\"min_bet\":1,\"max_bet\":500,\"bonus\":0},\"next_level\":{\"level\":1,\"sysname\":\"bronze\",\"name\":\"Бронза\"}},\"bonus\":{\"bonuses_count\":0,\"sum\":0,\"currency\":\"RUB\",\"sysname\":\"stub\",\"title\":\"Бонус\",\"progress\":0}},\"ttl\":0,\"state\":200}";
 
-        jCard = 54;
-        aCard = 14;
-        tCard = 2;
+        jokerCard = 54;
+        aceCard = 14;
+        twoCard = 2;
 
         rnd = new Random();
     }
@@ -43,154 +43,152 @@ public static class OfflineDouble
     // ############################################################################################################
     // ############################################################################################################
 
-    public static FiveCardsDoubleResponse FCD (int sssci)
-        // play five cards double
+    public static FiveCardsDoubleResponse PlayFiveCardsDouble (int selectedIndex)
     {
-        // The draw runs 1..100: 50% a lower rank, 40% a higher rank, 10% the same rank. GDC must
-        // have run first: csdc is 0 until then, and Next(2, 0) would throw.
-        int ss = GOC (50,40, csdc);
+        // The draw runs 1..100: 50% a lower rank, 40% a higher rank, 10% the same rank.
+        // GenerateDoubleCard must have run first: doubleCardRank is 0 until then, and Next(2, 0)
+        // would throw.
+        int selectedRank = GenerateOtherCard (50,40, doubleCardRank);
         var result = JsonConvert.DeserializeObject<Core.Server.Response.JsonDataResponse <FiveCardsDoubleResponse>> (Template, ServerHelper.jsonSettings);
-        // Ties count as a win. csdc here is still the value left by the previous GDC call.
-        result.Data.Win = csdc > ss ? 0 : 1;
+        // Ties count as a win. doubleCardRank here is still the value left by the previous
+        // GenerateDoubleCard call.
+        result.Data.Win = doubleCardRank > selectedRank ? 0 : 1;
 
-        // GDC replaces csdc and cdc after the win is fixed, so PDC reads the new values.
-        int newCard = GDC ();
-        // Index 0 holds newCard. sc goes to position sssci, which must be 1..4 for it to appear.
-        result.Data.Cards = PDC (result.Data.IsWin, newCard, ss, sssci);
+        // GenerateDoubleCard replaces doubleCardRank and doubleCard after the win is fixed, so
+        // PrepareCardsForDouble reads the new values.
+        int newCard = GenerateDoubleCard ();
+        // Index 0 holds newCard. The selected card goes to position selectedIndex, which must be 1..4
+        // for it to appear.
+        result.Data.Cards = PrepareCardsForDouble (result.Data.IsWin, newCard, selectedRank, selectedIndex);
         return result.Data;
     }
 
-    public static bool RBD ()
-        // random bool double (50%)
+    public static bool RandomBoolDouble ()
     {
         // Next excludes its upper bound, so values are 1..100 and exactly half exceed 50.
         return rnd.Next (1, 101) > 50;
     }
 
-    public static List<int> PDC (bool win, int newCard, int sc, int sci)
-        // prepare cards for double
+    public static List<int> PrepareCardsForDouble (bool win, int newCard, int selectedCard, int selectedIndex)
     {
-        // The true flag makes PCS re-roll the suit until the chosen card differs from cdc.
-        sc = PCS (sc, true);
+        // The true flag makes PrepareCardSuit re-roll the suit until the chosen card differs from
+        // doubleCard.
+        selectedCard = PrepareCardSuit (selectedCard, true);
 
-        int cc = csdc;
-        // One rank above cc, capped at aCard.
-        int cc2 = cc != aCard ? cc + 1 : cc;
+        int doubleRank = doubleCardRank;
+        // One rank above doubleRank, capped at aceCard.
+        int nextRank = doubleRank != aceCard ? doubleRank + 1 : doubleRank;
 
-        int[] cs = new int[5];
+        int[] otherCards = new int[5];
         if (win)
         {
-            cs[0] = GCWCD (cs, sc, 2, cc);
-            cs[1] = GCWCD (cs, sc, cc2, aCard);
-            cs[2] = GCWCD (cs, sc, 2, aCard);
+            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, 2, doubleRank);
+            otherCards[1] = GenerateUnusedCard (otherCards, selectedCard, nextRank, aceCard);
+            otherCards[2] = GenerateUnusedCard (otherCards, selectedCard, 2, aceCard);
         }
 
-        else if (cc <= 5)
+        else if (doubleRank <= 5)
         {
-            cs[0] = GCWCD (cs, sc, 2, cc -1);
-            cs[1] = GCWCD (cs, sc, 2, aCard);
-            cs[2] = GCWCD (cs, sc, cc2, aCard);
+            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, 2, doubleRank -1);
+            otherCards[1] = GenerateUnusedCard (otherCards, selectedCard, 2, aceCard);
+            otherCards[2] = GenerateUnusedCard (otherCards, selectedCard, nextRank, aceCard);
         }
 
-        else if (cc > 5 && cc <= 8)
+        else if (doubleRank > 5 && doubleRank <= 8)
         {
-            cs[0] = GCWCD (cs, sc, 2, cc);
-            cs[1] = GCWCD (cs, sc, cc2, aCard);
-            cs[2] = GCWCD (cs, sc, cc2, aCard);
+            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, 2, doubleRank);
+            otherCards[1] = GenerateUnusedCard (otherCards, selectedCard, nextRank, aceCard);
+            otherCards[2] = GenerateUnusedCard (otherCards, selectedCard, nextRank, aceCard);
         }
 
-        else if (cc >= 9)
+        else if (doubleRank >= 9)
         {
-            cs[0] = GCWCD (cs, sc, 2, cc -1);
-            cs[1] = GCWCD (cs, sc, 2, cc);
-            // No rank exceeds aCard, so jCard stands in for the higher card.
-            cs[2] = cc == aCard ? jCard : GCWCD (cs, sc, cc2, aCard);
+            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, 2, doubleRank -1);
+            otherCards[1] = GenerateUnusedCard (otherCards, selectedCard, 2, doubleRank);
+            // No rank exceeds aceCard, so jokerCard stands in for the higher card.
+            otherCards[2] = doubleRank == aceCard ? jokerCard : GenerateUnusedCard (otherCards, selectedCard, nextRank, aceCard);
         }
 
         var cards = new List <int> ();
         cards.Add (newCard);
-        int b = 0;
+        int otherIndex = 0;
         for (int i = 1; i < 5; i ++)
         {
-            if (i == sci)
+            if (i == selectedIndex)
             {
-                cards.Add (sc);
+                cards.Add (selectedCard);
                 continue;
             }
-            cards.Add (cs[b]);
-            b ++;
+            cards.Add (otherCards[otherIndex]);
+            otherIndex ++;
         }
 
         return cards;
     }
 
-    public static int PCS (int c, bool cwd = false)
-        // prepare card suit
+    public static int PrepareCardSuit (int rank, bool differFromDoubleCard = false)
     {
-        // jCard is returned unchanged. Otherwise the suit adds 0, 13, 26 or 39; for example, 5
+        // jokerCard is returned unchanged. Otherwise the suit adds 0, 13, 26 or 39; for example, 5
         // with suit 2 gives 31.
-        if (c != jCard)
+        if (rank != jokerCard)
         {
             int suit = rnd.Next (0, 4);
-            int nc = suit == 0 ? c : c + suit * 13;
-            if (cwd && nc == cdc)
+            int card = suit == 0 ? rank : rank + suit * 13;
+            if (differFromDoubleCard && card == doubleCard)
             {
-                nc = PCS (c, cwd);
+                card = PrepareCardSuit (rank, differFromDoubleCard);
             }
 
-            return nc;
+            return card;
         }
-        return jCard;
+        return jokerCard;
     }
 
-    public static int GDC ()
-        // generate double card
+    public static int GenerateDoubleCard ()
     {
-        int cwOS = rnd.Next (1, 101);
-        // 5% rank 2, 65% ranks 3..8, 30% ranks 9..aCard.
-        if (cwOS <= 5)
+        int roll = rnd.Next (1, 101);
+        // 5% rank 2, 65% ranks 3..8, 30% ranks 9..aceCard.
+        if (roll <= 5)
         {
-            csdc = 2;
+            doubleCardRank = 2;
         }
-        else csdc = cwOS > 5 && cwOS <= 70 ? rnd.Next (3, 9) : rnd.Next (9, aCard + 1);
-        // cdc keeps the suited card; csdc keeps only the rank.
-        cdc = PCS (csdc);
-        return cdc;
+        else doubleCardRank = roll > 5 && roll <= 70 ? rnd.Next (3, 9) : rnd.Next (9, aceCard + 1);
+        // doubleCard keeps the suited card; doubleCardRank keeps only the rank.
+        doubleCard = PrepareCardSuit (doubleCardRank);
+        return doubleCard;
     }
 
-    public static int GOC (int lp, int wp, int cccdc)
-        // generate other cards
+    public static int GenerateOtherCard (int losePercent, int winPercent, int doubleRank)
     {
-        int cwOS = rnd.Next (1, 101);
+        int roll = rnd.Next (1, 101);
 
-        if (cwOS <= lp)
+        if (roll <= losePercent)
         {
             // Next(2, 2) would return 2 anyway; the tie is made explicit here.
-            if (cccdc == tCard) return cccdc;
-            return rnd.Next (2, cccdc);
+            if (doubleRank == twoCard) return doubleRank;
+            return rnd.Next (2, doubleRank);
         }
 
-        if (cwOS > lp && cwOS <= lp + wp)
+        if (roll > losePercent && roll <= losePercent + winPercent)
         {
-            if (cccdc == aCard) return jCard;
-            return rnd.Next (cccdc + 1, aCard + 1);
+            if (doubleRank == aceCard) return jokerCard;
+            return rnd.Next (doubleRank + 1, aceCard + 1);
         }
 
-        return cccdc;
+        return doubleRank;
     }
 
-    public static int GCWCD (int[] gcs, int ssc, int sstc = 2, int eeenc = 14)
-        // generate card where consistent with double card
+    public static int GenerateUnusedCard (int[] usedCards, int selectedCard, int fromRank = 2, int toRank = 14)
     {
-        var var = rnd.Next (sstc, eeenc + 1);
-        var c = PCS (var);
+        var rank = rnd.Next (fromRank, toRank + 1);
+        var card = PrepareCardSuit (rank);
         // This keeps redrawing until the card is unused, so the range must still hold a free card.
-        while (gcs.Contains (c) || c == ssc || c == cdc)
+        while (usedCards.Contains (card) || card == selectedCard || card == doubleCard)
         {
-            var = rnd.Next (sstc, eeenc + 1);
-            c = PCS (var);
+            rank = rnd.Next (fromRank, toRank + 1);
+            card = PrepareCardSuit (rank);
         }
-        return c;
+        return card;
     }
 
 }

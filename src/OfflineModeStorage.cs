@@ -80,8 +80,9 @@ public static class OfflineModeStorage
             }
 			if (fiveCardDouble)
 			{
-				// Sets the csdc and cdc that the next FCD call compares against.
-				_Result.CardForDouble = OfflineDouble.GDC();
+				// Sets the doubleCardRank and doubleCard that the next PlayFiveCardsDouble call compares
+				// against.
+				_Result.CardForDouble = OfflineDouble.GenerateDoubleCard();
 			}
         }
 

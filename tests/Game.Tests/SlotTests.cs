@@ -81,14 +81,14 @@ public class SlotTests : TestBase
         while (spin.Scores.Sum () == 0)
             spin = OfflineModeStorage.GetSpinData (true, 14);
         Assert.Contains (spin.Scores.Sum (), new[] { 300.0, 200.0 });
-        Assert.Equal (OfflineDouble.cdc, spin.CardForDouble);
-        var previous = OfflineDouble.csdc;
-        var result = OfflineDouble.FCD (3);
-        Assert.Equal (OfflineDouble.cdc, result.Cards[0]);
+        Assert.Equal (OfflineDouble.doubleCard, spin.CardForDouble);
+        var previous = OfflineDouble.doubleCardRank;
+        var result = OfflineDouble.PlayFiveCardsDouble (3);
+        Assert.Equal (OfflineDouble.doubleCard, result.Cards[0]);
         Assert.Equal (previous > Rank (result.Cards[3]) ? 0 : 1, result.Win);
     }
 
-    /// <summary>Job 18 rules: "-fun" names, a missing slot, five distinct cards, ties win, a fair RBD.</summary>
+    /// <summary>Job 18 rules: "-fun" names, a missing slot, five distinct cards, ties win, a fair RandomBoolDouble.</summary>
     [Fact]
     public void OfflineSpinAndDoubleRules ()
     {
@@ -96,15 +96,15 @@ public class SlotTests : TestBase
         Assert.Throws<KeyNotFoundException> (() => OfflineModeStorage.GetSpinData (false, 1));
         OfflineModeStorage.Init ("sweetlife-fun");
         Assert.Equal (19, OfflineModeStorage.GetSpinData (false, 19).Scores.Count);
-        OfflineDouble.GDC ();
+        OfflineDouble.GenerateDoubleCard ();
         for (var i = 1; i <= 400; i++)
         {
-            var previous = OfflineDouble.csdc;
-            var result = OfflineDouble.FCD (i % 4 + 1);
+            var previous = OfflineDouble.doubleCardRank;
+            var result = OfflineDouble.PlayFiveCardsDouble (i % 4 + 1);
             Assert.Equal (5, result.Cards.Distinct ().Count ());
             Assert.Equal (previous > Rank (result.Cards[i % 4 + 1]) ? 0 : 1, result.Win);
         }
-        Assert.InRange (Enumerable.Range (0, 2000).Count (i => OfflineDouble.RBD ()), 900, 1100);
+        Assert.InRange (Enumerable.Range (0, 2000).Count (i => OfflineDouble.RandomBoolDouble ()), 900, 1100);
     }
 
     /// <summary>Job 19: hive picks ask the server until the lives run out.</summary>
