@@ -44,13 +44,7 @@ public static class OfflineModeStorage
             {
                 var path = string.Format ("cache/slot/{0}-spins-1-{1}", slotName, i);
                 var textAsset = (TextAsset) Resources.Load (path, typeof (TextAsset));
-                var arraySpins = textAsset.text.Split ('\n');
-                var lines = new string[arraySpins.Length];
-                for (int j = 0; j < arraySpins.Length; j++)
-                {
-                    lines [j] = arraySpins[j];
-                }
-                spinData.Add (i, lines);
+                spinData.Add (i, textAsset.text.Split ('\n'));
             }
         }
         catch
@@ -61,31 +55,31 @@ public static class OfflineModeStorage
 
     public static SpinResponse GetSpinData (bool fiveCardDouble, int line)
     {
-        SpinResponse _Result = null;
+        SpinResponse result = null;
         // Throws KeyNotFoundException if this key was never loaded.
-        var _Datas = spinData[line];
-        if (_Datas != null && _Datas.Length > 0)
+        var spins = spinData[line];
+        if (spins != null && spins.Length > 0)
         {
-            var json = _Datas[rnd.Next (0, _Datas.Length)];
+            var json = spins[rnd.Next (0, spins.Length)];
             json = Template.Replace ("%sym%", json);
             var response = JsonConvert.DeserializeObject< JsonDataResponse <SpinResponse>> (json, ServerHelper.jsonSettings);
             if (response != null)
             {
-                _Result = response.Data;
+                result = response.Data;
             }
-            for (int i = 0; i < _Result.Scores.Count; i ++)
+            for (int i = 0; i < result.Scores.Count; i ++)
             {
                 // Cached scores are multiplied by the bet; for example, 15 at bet 20 becomes 300.
-                _Result.Scores[i] = _Result.Scores[i] * GameState.CurrentGame.Bet;
+                result.Scores[i] = result.Scores[i] * GameState.CurrentGame.Bet;
             }
 			if (fiveCardDouble)
 			{
 				// Sets the doubleCardRank and doubleCard that the next PlayFiveCardsDouble call compares
 				// against.
-				_Result.CardForDouble = OfflineDouble.GenerateDoubleCard();
+				result.CardForDouble = OfflineDouble.GenerateDoubleCard();
 			}
         }
 
-        return _Result;
+        return result;
     }
 }
