@@ -73,22 +73,22 @@ namespace SweetLife
         {
             var pos = left ? "Left" : "Right";
             bear.Play(pos + "Touch");
-            base.Invoke("PlayHitSound", 0.2f);
+            Invoke("PlayHitSound", 0.2f);
             if (win)
             {
-                base.Invoke("PlayWinSound", 1f);
+                Invoke("PlayWinSound", 1f);
                 bear.SetBool("Win", true);
-                base.Invoke("TreeMove", 2.5f);
+                Invoke("TreeMove", 2.5f);
             }
             else
             {
                 bear.SetBool("Lose", true);
-                base.Invoke("PlayLoseSound", 0.7f);
-                base.Invoke("StartLoseBeehaveAnimations", 0.5f);
+                Invoke("PlayLoseSound", 0.7f);
+                Invoke("StartLoseBeehaveAnimations", 0.5f);
                 // The bear falls at 2.5 s and the leaves appear at 2.7 s, so the foliage covers
                 // the drop.
-                base.Invoke("BearFall", 2.5f);
-                base.Invoke("LeavesAnimation", 2.7f);
+                Invoke("BearFall", 2.5f);
+                Invoke("LeavesAnimation", 2.7f);
 
             }
         }

@@ -46,7 +46,7 @@ namespace SweetLife
             scoreAnimation.Coef = coef;
             animator.Play("Win");
             // The score label appears 1 s into the win animation. OnEnable hides it again.
-            base.Invoke("ActivateScore", 1f);
+            Invoke("ActivateScore", 1f);
         }
 
         /// <summary>

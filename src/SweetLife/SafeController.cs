@@ -95,7 +95,7 @@ namespace SweetLife
             bearPeeps.Play("Hiding");
             // The 0.2 s delay lets the hiding animation start before the bear is moved to the
             // hive.
-            base.Invoke("MoveBearAndRequest", 0.2f);
+            Invoke("MoveBearAndRequest", 0.2f);
         }
 
         private void PrepareNextChoice()
@@ -151,41 +151,41 @@ namespace SweetLife
         {
             System.Action onSuccess =() =>
             {
-                base.Invoke("PlayHitSound", 0.2f);
+                Invoke("PlayHitSound", 0.2f);
                 // A nonzero score means the pick won. A door game allows no further pick: idle is
                 // cancelled and the door scene loads at 8 s.
                 if (GameState.BonusGame.Score != 0)
                 {
                     bearCrawls.Play("Win");
-                    base.Invoke("PlayBeehiveWinAnimation", 0.5f);
-                    base.Invoke("PlayWinSound", 1.5f);
+                    Invoke("PlayBeehiveWinAnimation", 0.5f);
+                    Invoke("PlayWinSound", 1.5f);
                     if (GameState.BonusGame.StartDoorGame)
                     {
                         CancelInvoke("ProcessIdle");
-                        base.Invoke("StartScoreAnimation", 2f);
-                        base.Invoke("LoadDoor", 8f);
+                        Invoke("StartScoreAnimation", 2f);
+                        Invoke("LoadDoor", 8f);
                     }
                     else
                     {
-                        base.Invoke("PrepareNextChoice", 2.3f);
+                        Invoke("PrepareNextChoice", 2.3f);
                     }
                 }
                 else
                 {
                     bearCrawls.Play("Lose");
-                    base.Invoke("PlayLoseSound", 0.5f);
-                    base.Invoke("PlayBeehiveLoseAnimation", 0.5f);
+                    Invoke("PlayLoseSound", 0.5f);
+                    Invoke("PlayBeehiveLoseAnimation", 0.5f);
                     // With no lives left the round ends 7 s later, after the score animation.
                     // Otherwise another pick is allowed after 2.3 s.
                     if (GameState.BonusGame.Lives == 0)
                     {
                         CancelInvoke("ProcessIdle");
-                        base.Invoke("StartScoreAnimation", 2f);
-                        base.Invoke("EndGame", 7f);
+                        Invoke("StartScoreAnimation", 2f);
+                        Invoke("EndGame", 7f);
                     }
                     else
                     {
-                        base.Invoke("PrepareNextChoice", 2.3f);
+                        Invoke("PrepareNextChoice", 2.3f);
                     }
                 }
                 CommonHelper.SlotMenuInfoBar.Win = startScore;
