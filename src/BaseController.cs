@@ -280,8 +280,7 @@ public abstract class BaseController : MonoBehaviour
         LogUtil.D ("[BaseController] Load localization game mode");
         SlotsServerClient.Instance.DownloadSettings (new Core.Server.http.impl.DownloadFileRequest (url), response =>
         {
-            var message = "[BaseController] Success load localization game mode";
-            LogUtil.D (message);
+            LogUtil.D ("[BaseController] Success load localization game mode");
             // Real mode depends only on whether this key appears in the downloaded settings.
             var isRealMode = response.GetBodyAsText ().Contains ("slotmenu_info_box_all_winnings");
             session.IsRealMode = isRealMode;
@@ -289,13 +288,12 @@ public abstract class BaseController : MonoBehaviour
             listener.Invoke ();
         }, error =>
         {
-            var message = "[BaseController] Failed load localization game mode";
             // Closes any connection popup so the demo fallback is not blocked by it.
             PopupManager.Close ("LostConnection");
             PopupManager.Close ("LostConnectionDemo");
             session.IsRealMode = false;
             session.IsOfflineMode = true;
-            LogUtil.D (message);
+            LogUtil.D ("[BaseController] Failed load localization game mode");
             listener.Invoke ();
         });
     }

@@ -49,7 +49,7 @@ public class BonusDataHelper
 
     public bool IsUserHasBonus(string name)
     {
-        return !(FindBySysName(name) == null);
+        return FindBySysName(name) != null;
     }
 
     

@@ -76,7 +76,7 @@ public class BonusItemsPopupController : MonoBehaviour
         {
 
             // Calculate total pages count
-            TotalPages = (int)Math.Ceiling((float)bonusItems.Count / (float)PageSize);
+            TotalPages = (int)Math.Ceiling((float)bonusItems.Count / PageSize);
 
             // Split bonus items to such chanks that equal to PageSize
             for (int i = 0; i < bonusItems.Count; i += PageSize)
@@ -129,7 +129,7 @@ public class BonusItemsPopupController : MonoBehaviour
             widget = Item.GetComponent<UIWidget>();
             widget.SetAnchor(Rows[RowNumber]);
 
-            ItemsList.Add(Item.GetComponent<UIWidget>());
+            ItemsList.Add(widget);
             UILabel Cell1 = Item.transform.Find("Cell1").GetComponent<UILabel>();
             UILabel Cell2 = Item.transform.Find("Cell2").GetComponent<UILabel>();
             UILabel Cell3 = Item.transform.Find("Cell3").GetComponent<UILabel>();
@@ -143,21 +143,21 @@ public class BonusItemsPopupController : MonoBehaviour
             {
                 String BonusSum = StringUtil.FormatMoney(item.Sum.Value, true);
                 // An asterisk marks a sum on a bonus that has no progress value.
-                Cell2.text = (item.Percentage.HasValue == true) ? BonusSum : BonusSum + "*";
+                Cell2.text = item.Percentage.HasValue ? BonusSum : BonusSum + "*";
             }
             else 
             {
                 Cell2.text = string.Empty;
             }
 
-            Cell3.text = (item.FinishDate.HasValue == true) ? DateUtil.UnixTimestampToDate(item.FinishDate.Value, "dd.MM.yyyy", false) : string.Empty;
+            Cell3.text = item.FinishDate.HasValue ? DateUtil.UnixTimestampToDate(item.FinishDate.Value, "dd.MM.yyyy", false) : string.Empty;
             Cell4.text = (item.MinDeposit != null) ? StringUtil.FormatMoney(item.MinDeposit, true) : string.Empty;
             Cell5.text = (item.MaxDeposit != null) ? StringUtil.FormatMoney(item.MaxDeposit, true) : string.Empty;
 
             // The last cell shows one of three things. Earned bonuses get a progress percentage.
             // Bonuses that have a popup configuration get a popup button. All others get a web
             // link on the current domain.
-            if (item.IsObtained == true)
+            if (item.IsObtained)
             {
                 MoreInfo.gameObject.transform.Find("Percentage").GetComponent<UILabel>().text = item.Percentage.Value + "%";
                 MoreInfo.gameObject.transform.Find("Percentage").gameObject.SetActive(true);

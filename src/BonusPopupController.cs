@@ -238,8 +238,7 @@ public class BonusPopupController : BaseController
             {
                 long prevCheck = GamePrefs.GetLong("LastShow_" + sysName, 0);
                 long result = Math.Abs(DateUtil.currentTimeSeconds() - prevCheck);
-                bool resultCheck = result >= interval;
-                return resultCheck;
+                return result >= interval;
             }
             return true;
         }

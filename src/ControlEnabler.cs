@@ -19,7 +19,6 @@ public class ControlEnabler : MonoBehaviour {
 	/// object hidden until something else activates it again.
 	/// </summary>
 	private void OnEnable(){
-		bool invertedFlag = true;
 		bool isRealMode = Core.Server.SessionData.Instance.IsRealMode;
 		bool isUSD = Core.Server.SessionData.Instance.IsUSD;	
 		bool isEnglish = Core.Server.SessionData.Instance.IsEnglish; 	
@@ -37,14 +36,14 @@ public class ControlEnabler : MonoBehaviour {
 				//Disable/Enable according to condition
 				if(InvertRestriction == false){
 					thisGameObject.SetActive(isRealMode); 
-				}else if (InvertRestriction == invertedFlag){
+				}else{
 					thisGameObject.SetActive(!isRealMode); 
 				}
 			}else if(Restriction == RestrictionList.DisableClick){
 				//Disable/Enable according to condition
 				if(InvertRestriction == false){
 					thisCollider.enabled = isRealMode; 
-				}else if (InvertRestriction == invertedFlag){
+				}else{
 					thisCollider.enabled = !isRealMode; 
 				}
 			}

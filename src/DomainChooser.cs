@@ -29,10 +29,9 @@ public class DomainChooser: BaseController
         if (string.IsNullOrEmpty(savedApiDomainsStr))
         {
             // This selection is overwritten right after by the saved LastDomain.
-            var domain = defaultDomain;
-            DomainsList.AddItem(domain);
+            DomainsList.AddItem(defaultDomain);
             DomainsList.AddItem("https://api.example");
-            DomainsList.value = domain;
+            DomainsList.value = defaultDomain;
         }
         else
         {
@@ -59,9 +58,8 @@ public class DomainChooser: BaseController
 
         if (string.IsNullOrEmpty(savedStaticDomainsStr))
         {
-            var domain = defaultStaticDomain;
-            StaticDomainsList.AddItem(domain);
-            StaticDomainsList.value = domain;
+            StaticDomainsList.AddItem(defaultStaticDomain);
+            StaticDomainsList.value = defaultStaticDomain;
         }
         else
         {

@@ -30,7 +30,7 @@ public class GetBonusPopupController : MonoBehaviour
             TopBar.Instance.UpdateBalance(FakeBalance, false);
         }
 
-        textLabel.text = string.Format(Localization.Get("popup_get_bonus_text"), (session.ReceivedBonus.Title));
+        textLabel.text = string.Format(Localization.Get("popup_get_bonus_text"), session.ReceivedBonus.Title);
         sumLabel.text = StringUtil.FormatMoney(session.ReceivedBonus.Sum.Value, true);
         // Consumed here, so the same bonus is not confirmed twice.
         session.ReceivedBonus = null;

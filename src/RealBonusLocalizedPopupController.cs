@@ -291,7 +291,7 @@ public class RealBonusLocalizedPopupController : BaseController
 
         // The level name key is built from the raw SysName, not the lowercased one, so its casing
         // has to match the localization keys.
-        curLevelNameLabel.text = Localization.Get("vip" + "_" + session.UserData.Level.SysName + "_name");
+        curLevelNameLabel.text = Localization.Get("vip_" + session.UserData.Level.SysName + "_name");
         headerLabel.text = headerLocalized;
         mainTextLabel.text = mainTextLocalized;
         additionalTextLabel.text = additionalTextLocalized;

@@ -371,7 +371,7 @@ public class SettingsController : BaseController
 
     public void GoToStep2()
     {
-        string warningText = string.Empty;
+        string warningText;
         // Step 2 opens only when the step 1 checks pass; otherwise their message is shown as a
         // toast.
         if (fieldsChecker.CheckStep1(out warningText))
@@ -386,7 +386,7 @@ public class SettingsController : BaseController
 
     public void SaveForm()
     {
-        string warningText = string.Empty;
+        string warningText;
         if (fieldsChecker.CheckStep2(out warningText))
         {
             string phone = StringUtil.OnlyDigit(PhoneInput.value);

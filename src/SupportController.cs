@@ -16,7 +16,7 @@ public class SupportController : MonoBehaviour
     private UIInput messageInput;
     private string userName;
 
-    private Core.Server.SessionData session = SessionData.Instance;
+    private SessionData session = SessionData.Instance;
 
     Dictionary<string, string> subjects = new Dictionary<string, string>();
 

@@ -150,7 +150,7 @@ namespace Analytics.Data {
 		}
 
 		public override string ToString() {
-			return string.Format("ConversionData => Click time {0}, encoded referrer: {1}, decoded referrer: {2}, click id: {3}, install time: {4}", new object[] { ClickTime, Referrer, GetReferrer, ClickId, InstallTime });
+			return string.Format("ConversionData => Click time {0}, encoded referrer: {1}, decoded referrer: {2}, click id: {3}, install time: {4}", ClickTime, Referrer, GetReferrer, ClickId, InstallTime);
 		}
 	}
 }

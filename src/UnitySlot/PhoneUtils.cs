@@ -44,8 +44,7 @@ namespace UnitySlot {
 		/// Gets the documents path.
 		/// </summary>
 		public static string GetPhoneDocumentsPath () {
-			string phonePath = string.Empty;
-			phonePath = Application.persistentDataPath;
+			string phonePath = Application.persistentDataPath;
 			// Replaces the last path segment with "slots", so "a/b/files" becomes "a/b/slots". A
 			// path without '/' makes Substring throw.
 			phonePath = phonePath.Substring (0, phonePath.LastIndexOf ('/')) + "/slots";
@@ -87,8 +86,7 @@ namespace UnitySlot {
 		/// </summary>
 		/// <returns>The device ID.</returns>
 		public static string GetDeviceId () {
-			string id = string.Empty;
-			id = AndroidUtilClass.CallStatic<string> ("getDeviceId", CurrentContext);
+			string id = AndroidUtilClass.CallStatic<string> ("getDeviceId", CurrentContext);
 			LogUtil.D (string.Format ("Device ID [{0}]", id));
 
 			return id;
@@ -139,8 +137,7 @@ namespace UnitySlot {
 		/// <returns>The string to unicode.</returns>
 		/// <param name="value">Value to Encode.</param>
 		public static string EncodeToUnicode (string value) {
-			string message = string.Empty;
-			message = AndroidUtilClass.CallStatic<string> ("encode2Unicode", value);
+			string message = AndroidUtilClass.CallStatic<string> ("encode2Unicode", value);
 			LogUtil.D (string.Format ("Encode param source [{0}] => Encode param result [{1}]", value, message));
 
 			return message;
@@ -166,10 +163,7 @@ namespace UnitySlot {
 		/// </summary>
 		/// <returns>The android package.</returns>
 		public static string GetPackage () {
-			string package = string.Empty;
-			package = AndroidUtilClass.CallStatic<string> ("getPackage", CurrentContext);
-
-			return package;
+			return AndroidUtilClass.CallStatic<string> ("getPackage", CurrentContext);
 		}
 
 		/// <summary>
@@ -223,8 +217,7 @@ namespace UnitySlot {
 		/// </summary>
 		/// <returns>The device description.</returns>
 		public static string GetDeviceInfo () {
-			string GMT = string.Empty;
-			GMT = TimeZone.CurrentTimeZone.StandardName;
+			string GMT = TimeZone.CurrentTimeZone.StandardName;
 			string uaFormat = string.Format ("[{0}GMT{1}]", DateTime.UtcNow.ToString ("HH:mm:ss"), GMT);
 
 			string protocol = "local_unity_editor/" + uaFormat;

@@ -150,7 +150,7 @@ namespace UI.Cashbox
                 // A returned link means the card must be confirmed on a payment page, and the
                 // result comes back through the opener callbacks. With no link the charge is
                 // treated as a rebill of a saved card.
-                ServerHelper.SendRequest<Core.Server.Response.Сashier.CashierPayResponse>(request, delegate(CashierPayResponse data)
+                ServerHelper.SendRequest<CashierPayResponse>(request, delegate(CashierPayResponse data)
                 {
                     var url = data.Link;
                     if (!string.IsNullOrEmpty(url))
@@ -193,7 +193,7 @@ namespace UI.Cashbox
                     Currency = cashierSettings.DepositRange.Currency
                 };
 
-                ServerHelper.SendRequest<Core.Server.Response.Сashier.CashierPayResponse>(request, delegate(CashierPayResponse response)
+                ServerHelper.SendRequest<CashierPayResponse>(request, delegate(CashierPayResponse response)
                 {
                     // Bonuses load first; user info and history then run side by side and are not
                     // awaited before the dialogs below.
@@ -740,8 +740,7 @@ namespace UI.Cashbox
             // Returns the first preset index equal to sum, or -1 when none match.
             int foundIndex = -1;
 
-            var defaultSums = new int[DefaultSumsCount];
-            defaultSums =GetDefaultSums();
+            var defaultSums = GetDefaultSums();
             for (var i = 0; i < defaultSums.Length; i++)
             {
                 if (defaultSums[i] == sum)
