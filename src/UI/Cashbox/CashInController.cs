@@ -518,8 +518,8 @@ namespace UI.Cashbox
             var index = (int)currentPaymentType;
             numbers[index] = value;
 
-            // Index 0 is treated as the card type here, so the card value is shown unformatted.
-            numberInput.text = (int)currentPaymentType == 0 ? value : StringUtil.FormatMobile(value);
+            // The card value is shown unformatted.
+            numberInput.text = IsCreditCard() ? value : StringUtil.FormatMobile(value);
         }
 
         public override void OnAddMobileAction(string value, string button)
