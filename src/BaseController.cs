@@ -375,7 +375,7 @@ public abstract class BaseController : MonoBehaviour
     protected void OpenSlotMenu ()
     {
         // The demo menu scene loads when either offline mode is set or real mode is off.
-        var isSlot = session.IsOfflineMode || !session.IsRealMode ? "Demo" : string.Empty;
-        SceneManager.LoadScene ("Slotmenu" + isSlot);
+        var sceneSuffix = session.IsOfflineMode || !session.IsRealMode ? "Demo" : string.Empty;
+        SceneManager.LoadScene ("Slotmenu" + sceneSuffix);
     }
 }

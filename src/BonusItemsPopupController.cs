@@ -11,17 +11,17 @@ using UnityEngine;
 /// </summary>
 public class BonusItem
 {
-    public BonusItem(Bonus BonusData, bool IsObtained)
+    public BonusItem(Bonus bonus, bool isObtained)
     {
-        SysName = BonusData.SysName;
-        Name = BonusData.Name;
-        Sum = BonusData.Sum;
-        FinishDate = BonusData.Date;
-        MinDeposit = BonusData.MinDepSum;
-        MaxDeposit = BonusData.MaxDepSum;
-        Percentage = BonusData.Progress;
-        Link = BonusData.Link;
-        this.IsObtained = IsObtained;
+        SysName = bonus.SysName;
+        Name = bonus.Name;
+        Sum = bonus.Sum;
+        FinishDate = bonus.Date;
+        MinDeposit = bonus.MinDepSum;
+        MaxDeposit = bonus.MaxDepSum;
+        Percentage = bonus.Progress;
+        Link = bonus.Link;
+        IsObtained = isObtained;
     }
 
     public string SysName { get; set; }

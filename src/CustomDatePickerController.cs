@@ -68,7 +68,7 @@ public class CustomDatePickerController : MonoBehaviour
     public void RebuildDayPicker()
     {
         int yearsValue = YearsPicker.CurrentValue;
-        bool leapYears = DateTime.IsLeapYear(yearsValue);
+        bool isLeapYear = DateTime.IsLeapYear(yearsValue);
 
         DaysPicker.min = 1;
 
@@ -77,7 +77,7 @@ public class CustomDatePickerController : MonoBehaviour
         switch ((MonthsPicker.SelectedIndex + 1))
         {
             case 2:
-                if (leapYears)
+                if (isLeapYear)
                 {
                     DaysPicker.max = 30;
                 }

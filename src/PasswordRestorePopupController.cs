@@ -28,8 +28,8 @@ public class PasswordRestorePopupController : BaseController
 
         EmailLabel.text = "[" + email + "]";
 
-        GameObject examplePrepareApplicationObject = GameObject.Find("UI Root (2D)");
-        application = examplePrepareApplicationObject != null ? examplePrepareApplicationObject.GetComponent<PrepareApplication>() : null;
+        GameObject uiRoot = GameObject.Find("UI Root (2D)");
+        application = uiRoot != null ? uiRoot.GetComponent<PrepareApplication>() : null;
 
         // The close button is shown only when no PrepareApplication exists under "UI Root (2D)";
         // with one present, the popup can only be left by setting a password.

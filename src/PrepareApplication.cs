@@ -316,24 +316,24 @@ public class PrepareApplication : BaseController
             item.NewVersion = item.Version;
             if (oldSlots != null && oldSlots.Count > 0)
             {
-                foreach (var item1 in oldSlots)
+                foreach (var oldSlot in oldSlots)
                 {
                     // A changed version marks a slot for update and keeps the installed version.
                     // The "fruit" slot is excluded.
-                    if (item.Id.Equals(item1.Id) && ((item.Version != item1.Version) && (!item.Id.Equals("fruit"))))
+                    if (item.Id.Equals(oldSlot.Id) && ((item.Version != oldSlot.Version) && (!item.Id.Equals("fruit"))))
                     {
                         item.UpdateSlot = true;
-                        item.Version = item1.Version;
+                        item.Version = oldSlot.Version;
                     }
                 }
             }
             // Sizes come from a cached file. A slot missing from that file keeps its default size.
-            foreach (var item2 in slotItems.Slots)
+            foreach (var cachedSlot in slotItems.Slots)
             {
-                if (item.Id.Equals(item2.SlotId))
+                if (item.Id.Equals(cachedSlot.SlotId))
                 {
-                    item.SlotSize = (int)item2.SlotFullSize;
-                    item.NeedSize = (int)item2.SlotFullSize;
+                    item.SlotSize = (int)cachedSlot.SlotFullSize;
+                    item.NeedSize = (int)cachedSlot.SlotFullSize;
                 }
             }
         }

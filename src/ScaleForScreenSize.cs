@@ -14,7 +14,7 @@ public class ScaleForScreenSize : MonoBehaviour
     private float bigScale = 1.3f;
 
     private float screenSizeLimit = 1.7f;
-    private float screenRatioIpnone4 = 1.5f;	
+    private float screenRatioIphone4 = 1.5f;	
 
     void Start ()
 	{
@@ -38,12 +38,12 @@ public class ScaleForScreenSize : MonoBehaviour
 		screenHeight = Screen.height;
 		// Width over height: for example 1920x1080 gives about 1.78, which is at least 1.7, so the
 		// scale is 1.3; 960x640 gives 1.5, so the scale is 1.2; anything under 1.5 keeps 1.
-		float k = screenWidth / screenHeight;
-		if (k >= screenSizeLimit) 
+		float screenRatio = screenWidth / screenHeight;
+		if (screenRatio >= screenSizeLimit) 
 		{
 			gameObject.transform.localScale = new Vector3(bigScale, bigScale, bigScale);
 		} 
-        else if (k < screenSizeLimit && k >= screenRatioIpnone4)
+        else if (screenRatio < screenSizeLimit && screenRatio >= screenRatioIphone4)
         {
             gameObject.transform.localScale = new Vector3(middleScale, middleScale, middleScale);
         }

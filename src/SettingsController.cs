@@ -78,9 +78,9 @@ public class SettingsController : BaseController
     /// </summary>
     void Awake()
     {
-        foreach (var controll in UnityControls)
+        foreach (var control in UnityControls)
         {
-            controll.enabled = false;
+            control.enabled = false;
         }
         CountryPopup.enabled = false;
         SetStartState();
@@ -568,7 +568,7 @@ public class SettingsController : BaseController
         Rect inputRect = new Rect((Screen.width - width) / 2, height - 100, width, height - 100);
 
         NativePicker.Instance.ShowDatePicker(toScreenRect(inputRect), valDate, Constants.DialogCancelButton,
-                                             Constants.DialogOkayButton, OnAddBirthdate, OnCancelBithDate);
+                                             Constants.DialogOkayButton, OnAddBirthdate, OnCancelBirthDate);
     }
 
     private void OnAddBirthdate(long val)
@@ -584,7 +584,7 @@ public class SettingsController : BaseController
         background.spriteName = "textfields_anketa_normal";
     }
 
-    private void OnCancelBithDate()
+    private void OnCancelBirthDate()
     {
         var warningIco = BirthDateLabel.transform.Find("WarningIcon").gameObject.GetComponent<UISprite>();
         var background = BirthDateLabel.transform.Find("Background").gameObject.GetComponent<UISprite>();
@@ -762,11 +762,11 @@ public class SettingsController : BaseController
                 var output = Regex.Match(value, "^([а-яёa-z]{1,})", RegexOptions.IgnoreCase);
                 if (!output.Value.Equals(value))
                 {
-                    SetFieldInvald(activeControl, Constants.FieldFillError);
+                    SetFieldInvalid(activeControl, Constants.FieldFillError);
                     return;
                 }
             }
-            SetFielfValid(activeControl, value);
+            SetFieldValid(activeControl, value);
             activeControl.GetComponent<UILabel>().text = value;
         }
         else
@@ -799,7 +799,7 @@ public class SettingsController : BaseController
             // keeps returning until a value is entered or Cancel is pressed.
             if (string.IsNullOrEmpty(value.Trim()))
             {
-                SetFieldInvald(activeControl, Constants.FieldError);
+                SetFieldInvalid(activeControl, Constants.FieldError);
                 OnInputPopupWithCheck(activeControl);
             }
             else
@@ -809,7 +809,7 @@ public class SettingsController : BaseController
                     var output = Regex.Match(value, "^([а-яёa-z]{1,})", RegexOptions.IgnoreCase);
                     if (!output.Value.Equals(value))
                     {
-                        SetFieldInvald(activeControl, Constants.FieldFillError);
+                        SetFieldInvalid(activeControl, Constants.FieldFillError);
                         return;
                     }
                 }
@@ -820,11 +820,11 @@ public class SettingsController : BaseController
                     var output = Regex.Match(value, "^([а-яёa-z\\s\\-0-9]{1,})", RegexOptions.IgnoreCase);
                     if (!output.Value.Equals(value))
                     {
-                        SetFieldInvald(activeControl, Constants.FieldFillError);
+                        SetFieldInvalid(activeControl, Constants.FieldFillError);
                         return;
                     }
                 }
-                SetFielfValid(activeControl, value);
+                SetFieldValid(activeControl, value);
                 activeControl.GetComponent<UILabel>().text = value;
             }
         }
@@ -848,7 +848,7 @@ public class SettingsController : BaseController
         fieldLabel = Localization.Get(fieldText);
     }
 
-    private void SetFielfValid(GameObject control, string value)
+    private void SetFieldValid(GameObject control, string value)
     {
         UIInput parentInput;
         UISprite warningIco;
@@ -860,7 +860,7 @@ public class SettingsController : BaseController
         parentInput.value = value;
     }
 
-    private void SetFieldInvald(GameObject control, string errorText)
+    private void SetFieldInvalid(GameObject control, string errorText)
     {
         UIInput parentInput;
         UISprite warningIco;

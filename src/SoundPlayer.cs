@@ -48,12 +48,12 @@ public class SoundPlayer : MonoBehaviour
 	public void AddSound(AudioController sound)
 	{
 		// Needs at least one child; the copy lands on the first child, not on this object.
-		var ao = this.gameObject.transform.GetChild(0).gameObject.AddComponent<AudioController>();
-		ao.audioClip = sound.audioClip;
-		ao.soundType = sound.soundType;
-		ao.trigger = sound.trigger;
-		ao.isLoop = sound.isLoop;
-		ao.ClipName = sound.ClipName;
+		var copy = this.gameObject.transform.GetChild(0).gameObject.AddComponent<AudioController>();
+		copy.audioClip = sound.audioClip;
+		copy.soundType = sound.soundType;
+		copy.trigger = sound.trigger;
+		copy.isLoop = sound.isLoop;
+		copy.ClipName = sound.ClipName;
 	}
 
 	// Use this for initialization

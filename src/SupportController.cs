@@ -84,9 +84,9 @@ public class SupportController : MonoBehaviour
         // 1080 wide screen the picker is 540 wide and 77 high.
         float height = Screen.width / 14;
         Rect rect = new Rect((Screen.width - width) / 2, height, width, height);
-        var simpleIndex = Array.IndexOf(subjectsArray, CurrentSubject.text);
+        var subjectIndex = Array.IndexOf(subjectsArray, CurrentSubject.text);
         // Falls back to the first subject when the label text is not in the list.
-        NativePicker.Instance.ShowSimplePicker(rect, subjectsArray, simpleIndex > -1 ? simpleIndex : 0, Constants.SupportSubjectField, Constants.DialogCancelButton, Constants.DialogOkayButton, null, OnSelectAction, OnCancelAction);
+        NativePicker.Instance.ShowSimplePicker(rect, subjectsArray, subjectIndex > -1 ? subjectIndex : 0, Constants.SupportSubjectField, Constants.DialogCancelButton, Constants.DialogOkayButton, null, OnSelectAction, OnCancelAction);
     }
     private void OnSelectAction(long index)
     {
