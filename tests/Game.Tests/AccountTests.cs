@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using UnitySlot;
 using Xunit;
 
-/// <summary>Issue 8: attribution, reconnect, registration pop-up, password restore and the debug domain chooser.</summary>
+/// <summary>Attribution, reconnect, registration pop-up, password restore and the debug domain chooser.</summary>
 public class AccountTests : TestBase
 {
     public class FreeSpins : MonoBehaviour
@@ -122,7 +122,7 @@ public class AccountTests : TestBase
         return c;
     }
 
-    /// <summary>Job 3: a paid install's click id reaches the server and prefs, then Register.</summary>
+    /// <summary>A paid install's click id reaches the server and prefs, then Register.</summary>
     [Fact]
     public void ConversionDataSendsClickIdAndRegisterCarriesIt ()
     {
@@ -145,7 +145,7 @@ public class AccountTests : TestBase
         Assert.False (Session.CanChangeReferrer || Session.CanChangeTransactionId);
     }
 
-    /// <summary>Job 3: organic data changes nothing, "{clickid}" is missing, the partner sends no click id, failures retry four times.</summary>
+    /// <summary>Organic data changes nothing, "{clickid}" is missing, the partner sends no click id, failures retry four times.</summary>
     [Fact]
     public void ConversionDataBranches ()
     {
@@ -183,7 +183,7 @@ public class AccountTests : TestBase
         Assert.True (Session.CanChangeReferrer && Session.CanChangeTransactionId);
     }
 
-    /// <summary>Job 4: in the game hall the reconnect pop-up logs out, waits 3.5 s, pings and re-runs Init, which logs in again.</summary>
+    /// <summary>In the game hall the reconnect pop-up logs out, waits 3.5 s, pings and re-runs Init, which logs in again.</summary>
     [Fact]
     public void ReconnectInGamehallPingsAndRerunsInit ()
     {
@@ -207,7 +207,7 @@ public class AccountTests : TestBase
         Assert.True (Session.IsLoggedIn && Count ("POST /user/fastlogin") == 2 && Count ("POST /user/info") == 2);
     }
 
-    /// <summary>Job 4: on the splash screen a reconnect restarts the loader.</summary>
+    /// <summary>On the splash screen a reconnect restarts the loader.</summary>
     [Fact]
     public void ReconnectOnSplashRestartsLoader ()
     {
@@ -220,7 +220,7 @@ public class AccountTests : TestBase
         Assert.True (Session.IsFun);
     }
 
-    /// <summary>Job 4: network off or server down shows the pop-up again; then the demo hall reconnects.</summary>
+    /// <summary>Network off or server down shows the pop-up again; then the demo hall reconnects.</summary>
     [Fact]
     public void ReconnectShowsPopupAgainWhileOffline ()
     {
@@ -244,7 +244,7 @@ public class AccountTests : TestBase
         Assert.Equal (1, Server.Pings);
     }
 
-    /// <summary>Job 4: a slot round ends in error, risk ends, free spins return only with no request sent.</summary>
+    /// <summary>A slot round ends in error, risk ends, free spins return only with no request sent.</summary>
     [Fact]
     public void ReconnectInSlotEndsRoundAndReturnsFreeSpins ()
     {
@@ -275,7 +275,7 @@ public class AccountTests : TestBase
         Assert.Equal (2, Server.Pings);
     }
 
-    /// <summary>Job 14: from settings, the chosen e-mail is saved on the server and the settings label follows.</summary>
+    /// <summary>From settings, the chosen e-mail is saved on the server and the settings label follows.</summary>
     [Fact]
     public void RegistrationFromSettingsChangesEmail ()
     {
@@ -302,7 +302,7 @@ public class AccountTests : TestBase
         Assert.Equal ("me@mail.example", TopBar.Instance.ShownEmail);
     }
 
-    /// <summary>Job 14: keys by type, dismissed chooser, invalid / taken e-mail and a failed request.</summary>
+    /// <summary>Keys by type, dismissed chooser, invalid / taken e-mail and a failed request.</summary>
     [Fact]
     public void RegistrationBranches ()
     {
@@ -339,7 +339,7 @@ public class AccountTests : TestBase
         Until (() => AndroidDevice.Toasts.Contains (Constants.DefaultErrorMessage));
     }
 
-    /// <summary>Job 15: restore sends a new password by e-mail; entering it logs in and loads the user.</summary>
+    /// <summary>Restore sends a new password by e-mail; entering it logs in and loads the user.</summary>
     [Fact]
     public void PasswordRestoreSendsPasswordAndLogsIn ()
     {
@@ -367,7 +367,7 @@ public class AccountTests : TestBase
         Assert.False (PopupManager.IsPopupOpened ("PasswordRestorePopup") || PopupManager.IsPopupOpened ("SystemPopup"));
     }
 
-    /// <summary>Job 15: no contact, an empty prompt answer, a wrong password reopening the pop-up.</summary>
+    /// <summary>No contact, an empty prompt answer, a wrong password reopening the pop-up.</summary>
     [Fact]
     public void PasswordRestoreErrorsAndWrongPassword ()
     {
@@ -391,7 +391,7 @@ public class AccountTests : TestBase
         Assert.True (PopupManager.IsPopupOpened ("PasswordRestorePopup"));
     }
 
-    /// <summary>Job 15: with the loader present the credentials are stored and the loader restarts.</summary>
+    /// <summary>With the loader present the credentials are stored and the loader restarts.</summary>
     [Fact]
     public void PasswordRestoreWithLoaderRestartsIt ()
     {
@@ -408,7 +408,7 @@ public class AccountTests : TestBase
         Until (() => SceneManager.GetActiveScene ().name == "SlotmenuDemo");
     }
 
-    /// <summary>Job 16: defaults, a typed domain saved, the loader restarted, the track id in Register.</summary>
+    /// <summary>Defaults, a typed domain saved, the loader restarted, the track id in Register.</summary>
     [Fact]
     public void DomainChooserSavesTypedDomainAndRestartsLoader ()
     {
@@ -429,7 +429,7 @@ public class AccountTests : TestBase
         Assert.Equal ("{\"track_id\":42}", Me ().Tr);
     }
 
-    /// <summary>Job 16: saved lists, selection, no duplicate, a typed static domain, the API default.</summary>
+    /// <summary>Saved lists, selection, no duplicate, a typed static domain, the API default.</summary>
     [Fact]
     public void DomainChooserSavedListsAndDefaults ()
     {

@@ -166,7 +166,7 @@ public class BonusTests : TestBase
         return Find<CashInController> ();
     }
 
-    /// <summary>Job 9: the table's button reopens the cashbox showing that bonus; GetBonus selects the sum paid.</summary>
+    /// <summary>The table's button reopens the cashbox showing that bonus; GetBonus selects the sum paid.</summary>
     [Fact]
     public void BonusTableButtonLeadsToCashInSum ()
     {
@@ -194,7 +194,7 @@ public class BonusTests : TestBase
         Assert.True (pay.Type == "qiwi" && pay.Sum == 500 && pay.Number == "79001234567");
     }
 
-    /// <summary>Job 5: the first unseen bonus past its interval is shown and remembered; reopening only closes; the list resets; one without images is skipped.</summary>
+    /// <summary>The first unseen bonus past its interval is shown and remembered; reopening only closes; the list resets; one without images is skipped.</summary>
     [Fact]
     public void AutomaticChoiceRemembersAndResetsShownBonuses ()
     {
@@ -226,7 +226,7 @@ public class BonusTests : TestBase
         Assert.Equal (new[] { "lvlup" }, GamePrefs.GetShowedBonuses ("ShowedBonuses"));
     }
 
-    /// <summary>Job 5: no bonuses, a requested bonus the user lacks, added's sums, a failed image.</summary>
+    /// <summary>No bonuses, a requested bonus the user lacks, added's sums, a failed image.</summary>
     [Fact]
     public void RequestedBonusFallbacksAndFailures ()
     {
@@ -256,7 +256,7 @@ public class BonusTests : TestBase
         Assert.Equal (30, Session.BonusPopups["Added"].Sum);
     }
 
-    /// <summary>Job 6: each kind fills its container from localization info and currency; no image closes it.</summary>
+    /// <summary>Each kind fills its container from localization info and currency; no image closes it.</summary>
     [Fact]
     public void LocalizedPopupFillsEachKind ()
     {
@@ -293,7 +293,7 @@ public class BonusTests : TestBase
         Assert.False (OpenedWithoutImage (Template, "eightdays1"));
     }
 
-    /// <summary>Job 6: GetBonus sets the pay type; the cash-in selects a preset, the preset at the maximum, a capped sum.</summary>
+    /// <summary>GetBonus sets the pay type; the cash-in selects a preset, the preset at the maximum, a capped sum.</summary>
     [Fact]
     public void GetBonusSelectsCashInSum ()
     {
@@ -312,7 +312,7 @@ public class BonusTests : TestBase
         Assert.Equal ("+15 000", Texts (cash.sumsToggles[5], "Label")[0]);
     }
 
-    /// <summary>Job 7: the older pop-up shows the countdown or the added sum; GetBonus hands it on; no image closes it.</summary>
+    /// <summary>The older pop-up shows the countdown or the added sum; GetBonus hands it on; no image closes it.</summary>
     [Fact]
     public void OlderPopupShowsWelcomeOrAddedSum ()
     {
@@ -339,7 +339,7 @@ public class BonusTests : TestBase
         Assert.False (OpenedWithoutImage (Old, "added"));
     }
 
-    /// <summary>Job 8: obtained first, four rows a page, navigation, paging within bounds, formatted cells.</summary>
+    /// <summary>Obtained first, four rows a page, navigation, paging within bounds, formatted cells.</summary>
     [Fact]
     public void BonusTablePagesAndFormatsCells ()
     {
@@ -372,7 +372,7 @@ public class BonusTests : TestBase
         }
     }
 
-    /// <summary>Job 10: shows the received bonus's title and sum, consumes it; Close closes it.</summary>
+    /// <summary>Shows the received bonus's title and sum, consumes it; Close closes it.</summary>
     [Fact]
     public void ReceivedBonusPopupShowsAndConsumesBonus ()
     {

@@ -85,7 +85,7 @@ public class CashInTests : TestBase
         return Last ();
     }
 
-    /// <summary>Job 11: a new card paid on the payment page (bill_visa_ok), then a mobile payment with its success dialog.</summary>
+    /// <summary>A new card paid on the payment page (bill_visa_ok), then a mobile payment with its success dialog.</summary>
     [Fact]
     public void CardAndMobilePaymentsRunEndToEnd ()
     {

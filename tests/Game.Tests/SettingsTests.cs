@@ -108,7 +108,7 @@ public class SettingsTests : TestBase
         NativePicker.Instance.Pick (Array.IndexOf (NativePicker.Instance.Current.Items, item));
     }
 
-    /// <summary>Job 12: form tab restored, fields entered by prompts and pickers, SaveForm saves.</summary>
+    /// <summary>Form tab restored, fields entered by prompts and pickers, SaveForm saves.</summary>
     [Fact]
     public void SettingsFormSavesProfileOnServer ()
     {
@@ -328,7 +328,7 @@ public class SettingsTests : TestBase
         return s;
     }
 
-    /// <summary>Job 13: subject, name and message sent to the server; OK closes the pop-ups.</summary>
+    /// <summary>Subject, name and message sent to the server; OK closes the pop-ups.</summary>
     [Fact]
     public void SupportSendsMessageToServer ()
     {
@@ -389,7 +389,7 @@ public class SettingsTests : TestBase
         return Object.FindObjectOfType<CustomDatePickerController> ();
     }
 
-    /// <summary>Job 17: starts on the birth date; ClosePopup sends the picked date, kept within the month, to settings.</summary>
+    /// <summary>Starts on the birth date; ClosePopup sends the picked date, kept within the month, to settings.</summary>
     [Fact]
     public void DatePickerSendsPickedDateToSettings ()
     {

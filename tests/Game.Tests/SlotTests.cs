@@ -71,7 +71,7 @@ public class SlotTests : TestBase
         Engine.Run (2);
     }
 
-    /// <summary>Job 18: offline spins scale by the bet, doubles follow the card.</summary>
+    /// <summary>Offline spins scale by the bet, doubles follow the card.</summary>
     [Fact]
     public void OfflineLaunchPlaysCachedSpinsAndDoubles ()
     {
@@ -88,7 +88,7 @@ public class SlotTests : TestBase
         Assert.Equal (previous > Rank (result.Cards[3]) ? 0 : 1, result.Win);
     }
 
-    /// <summary>Job 18 rules: "-fun" names, a missing slot, five distinct cards, ties win, a fair RandomBoolDouble.</summary>
+    /// <summary>"-fun" names, a missing slot, five distinct cards, ties win, a fair RandomBoolDouble.</summary>
     [Fact]
     public void OfflineSpinAndDoubleRules ()
     {
@@ -107,7 +107,7 @@ public class SlotTests : TestBase
         Assert.InRange (Enumerable.Range (0, 2000).Count (i => OfflineDouble.RandomBoolDouble ()), 900, 1100);
     }
 
-    /// <summary>Job 19: hive picks ask the server until the lives run out.</summary>
+    /// <summary>Hive picks ask the server until the lives run out.</summary>
     [Fact]
     public void SafeBonusPlaysServerPicksUntilLivesRunOut ()
     {
@@ -133,7 +133,7 @@ public class SlotTests : TestBase
         Assert.Equal (50 + won, bar.Win);
     }
 
-    /// <summary>Job 19 rules: a door win takes no more picks and loads the door scene, a server error ends the bonus.</summary>
+    /// <summary>A door win takes no more picks and loads the door scene, a server error ends the bonus.</summary>
     [Fact]
     public void SafeBonusDoorGameAndServerError ()
     {
@@ -172,7 +172,7 @@ public class SlotTests : TestBase
         Engine.Run (1);
     }
 
-    /// <summary>Job 20: a won red round touches left, sounds, moves the tree; arrows blink.</summary>
+    /// <summary>A won red round touches left, sounds, moves the tree; arrows blink.</summary>
     [Fact]
     public void DoubleUpWinTouchesRedSideAndBlinksArrowsUntilChoice ()
     {
@@ -192,7 +192,7 @@ public class SlotTests : TestBase
         Assert.Contains ("Reset", info.Triggers);
     }
 
-    /// <summary>Job 20 rules: sides by colour and result; the lose sequence.</summary>
+    /// <summary>Sides by colour and result; the lose sequence.</summary>
     [Fact]
     public void DoubleUpSidesAndLoseSequence ()
     {
@@ -212,7 +212,7 @@ public class SlotTests : TestBase
         Assert.InRange (bear.transform.position.y, -3.2, -3);
     }
 
-    /// <summary>Job 22: PhoneUtils through the device.</summary>
+    /// <summary>PhoneUtils through the device.</summary>
     [Fact]
     public void PhoneUtilsReachTheDevice ()
     {

@@ -43,7 +43,7 @@ public class StartTests : TestBase
         return list;
     }
 
-    /// <summary>Issue 3: the agreement box enables/disables Continue; accepted terms force it on.</summary>
+    /// <summary>The agreement box enables/disables Continue; accepted terms force it on.</summary>
     [Fact]
     public void AgreementCheckboxDrivesContinueButton ()
     {
@@ -67,7 +67,7 @@ public class StartTests : TestBase
         Assert.True (popup.ContinueBtn.isEnabled);
     }
 
-    /// <summary>Job 1: server time saved, kept offline, bar filled, demo slot opened; no network skips /time.</summary>
+    /// <summary>Server time saved, kept offline, bar filled, demo slot opened; no network skips /time.</summary>
     [Fact]
     public void OfflineStartOpensDemoSlot ()
     {
@@ -97,7 +97,7 @@ public class StartTests : TestBase
         Assert.True (Session.IsOfflineMode);
     }
 
-    /// <summary>Job 2: online StartLoad loads properties and terms, goes Russian, registers and opens the gamehall, which loads the player.</summary>
+    /// <summary>Online StartLoad loads properties and terms, goes Russian, registers and opens the gamehall, which loads the player.</summary>
     [Fact]
     public void OnlineStartRegistersAndOpensGamehall ()
     {
