@@ -35,7 +35,7 @@ public abstract class BaseController : MonoBehaviour
             if (Screen.orientation == ScreenOrientation.Portrait
                 || Screen.orientation == ScreenOrientation.PortraitUpsideDown
                 || Screen.orientation == ScreenOrientation.Unknown)
-                UnitySlot.PhoneUtils.ChangeOrientation (true);
+                PhoneUtils.ChangeOrientation (true);
         }
     }
 

@@ -74,7 +74,7 @@ public class CustomDatePickerController : MonoBehaviour
 
         // The max is one above the month length: February 30 or 29 for 29 or 28 days, short months
         // 31, the rest 32.
-        switch ((MonthsPicker.SelectedIndex + 1))
+        switch (MonthsPicker.SelectedIndex + 1)
         {
             case 2:
                 if (isLeapYear)
