@@ -369,7 +369,7 @@ namespace UI.Cashbox
             toggleTab.value = true;
         }
 
-        // ********** Summs ********** //
+        // ********** Sums ********** //
 
         private void ToggleSum(int index)
         {
