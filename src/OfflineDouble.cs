@@ -57,8 +57,8 @@ public static class OfflineDouble
         // GenerateDoubleCard replaces doubleCardRank and doubleCard after the win is fixed, so
         // PrepareCardsForDouble reads the new values.
         int newCard = GenerateDoubleCard ();
-        // Index 0 holds newCard. The selected card goes to position selectedIndex, which must be 1..4
-        // for it to appear.
+        // Index 0 holds newCard. The selected card goes to position selectedIndex, which must be
+        // 1..4 for it to appear.
         result.Data.Cards = PrepareCardsForDouble (result.Data.IsWin, newCard, selectedRank, selectedIndex);
         return result.Data;
     }
@@ -82,29 +82,29 @@ public static class OfflineDouble
         int[] otherCards = new int[5];
         if (win)
         {
-            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, 2, doubleRank);
+            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, twoCard, doubleRank);
             otherCards[1] = GenerateUnusedCard (otherCards, selectedCard, nextRank, aceCard);
-            otherCards[2] = GenerateUnusedCard (otherCards, selectedCard, 2, aceCard);
+            otherCards[2] = GenerateUnusedCard (otherCards, selectedCard, twoCard, aceCard);
         }
 
         else if (doubleRank <= 5)
         {
-            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, 2, doubleRank -1);
-            otherCards[1] = GenerateUnusedCard (otherCards, selectedCard, 2, aceCard);
+            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, twoCard, doubleRank -1);
+            otherCards[1] = GenerateUnusedCard (otherCards, selectedCard, twoCard, aceCard);
             otherCards[2] = GenerateUnusedCard (otherCards, selectedCard, nextRank, aceCard);
         }
 
         else if (doubleRank > 5 && doubleRank <= 8)
         {
-            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, 2, doubleRank);
+            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, twoCard, doubleRank);
             otherCards[1] = GenerateUnusedCard (otherCards, selectedCard, nextRank, aceCard);
             otherCards[2] = GenerateUnusedCard (otherCards, selectedCard, nextRank, aceCard);
         }
 
         else if (doubleRank >= 9)
         {
-            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, 2, doubleRank -1);
-            otherCards[1] = GenerateUnusedCard (otherCards, selectedCard, 2, doubleRank);
+            otherCards[0] = GenerateUnusedCard (otherCards, selectedCard, twoCard, doubleRank -1);
+            otherCards[1] = GenerateUnusedCard (otherCards, selectedCard, twoCard, doubleRank);
             // No rank exceeds aceCard, so jokerCard stands in for the higher card.
             otherCards[2] = doubleRank == aceCard ? jokerCard : GenerateUnusedCard (otherCards, selectedCard, nextRank, aceCard);
         }
@@ -150,7 +150,7 @@ public static class OfflineDouble
         // 5% rank 2, 65% ranks 3..8, 30% ranks 9..aceCard.
         if (roll <= 5)
         {
-            doubleCardRank = 2;
+            doubleCardRank = twoCard;
         }
         else doubleCardRank = roll > 5 && roll <= 70 ? rnd.Next (3, 9) : rnd.Next (9, aceCard + 1);
         // doubleCard keeps the suited card; doubleCardRank keeps only the rank.
@@ -166,7 +166,7 @@ public static class OfflineDouble
         {
             // Next(2, 2) would return 2 anyway; the tie is made explicit here.
             if (doubleRank == twoCard) return doubleRank;
-            return rnd.Next (2, doubleRank);
+            return rnd.Next (twoCard, doubleRank);
         }
 
         if (roll > losePercent && roll <= losePercent + winPercent)

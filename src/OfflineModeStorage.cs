@@ -74,8 +74,8 @@ public static class OfflineModeStorage
             }
 			if (fiveCardDouble)
 			{
-				// Sets the doubleCardRank and doubleCard that the next PlayFiveCardsDouble call compares
-				// against.
+				// Sets the doubleCardRank and doubleCard that the next PlayFiveCardsDouble call
+				// compares against.
 				result.CardForDouble = OfflineDouble.GenerateDoubleCard();
 			}
         }
